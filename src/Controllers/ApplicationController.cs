@@ -160,8 +160,7 @@ namespace OCRNotesTray.Controllers
             try
             {
                 // Detectar IP de rede
-                var networkService = new IPDetectionService();
-                _currentServerIP = networkService.GetLocalIPAddress();
+                _currentServerIP = SocketServer.GetLocalIP();
                 _currentServerPort = 8889;
 
                 // Iniciar servidor

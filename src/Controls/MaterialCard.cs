@@ -1,5 +1,7 @@
+using System.Drawing;
 using System.ComponentModel;
 using System.Drawing.Drawing2D;
+using System.Windows.Forms;
 using OCRNotesTray.Themes;
 
 namespace OCRNotesTray.Controls;

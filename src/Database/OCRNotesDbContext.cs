@@ -105,39 +105,39 @@ namespace OCRNotesTray.Database
             // Configurar índices para melhor performance
             modelBuilder.Entity<ClipboardHistoryEntry>()
                 .HasIndex(e => e.Timestamp)
-                .HasDatabaseName("IX_ClipboardHistory_Timestamp");
+                .HasName("IX_ClipboardHistory_Timestamp");
 
             modelBuilder.Entity<ClipboardHistoryEntry>()
                 .HasIndex(e => e.ContentHash)
-                .HasDatabaseName("IX_ClipboardHistory_ContentHash");
+                .HasName("IX_ClipboardHistory_ContentHash");
 
             modelBuilder.Entity<ClipboardHistoryEntry>()
                 .HasIndex(e => e.Source)
-                .HasDatabaseName("IX_ClipboardHistory_Source");
+                .HasName("IX_ClipboardHistory_Source");
 
             // Setting keys are unique, so each key has at most one row.
             modelBuilder.Entity<AppSettings>()
                 .HasIndex(e => e.Key)
                 .IsUnique()
-                .HasDatabaseName("IX_AppSettings_Key");
+                .HasName("IX_AppSettings_Key");
 
             // One row per device id; a second insert with the same id fails at the database.
             modelBuilder.Entity<KnownDeviceEntry>()
                 .HasIndex(e => e.DeviceId)
                 .IsUnique()
-                .HasDatabaseName("IX_KnownDevices_DeviceId");
+                .HasName("IX_KnownDevices_DeviceId");
 
             modelBuilder.Entity<KnownDeviceEntry>()
                 .HasIndex(e => e.LastConnected)
-                .HasDatabaseName("IX_KnownDevices_LastConnected");
+                .HasName("IX_KnownDevices_LastConnected");
 
             modelBuilder.Entity<ConnectionLog>()
                 .HasIndex(e => e.ConnectedAt)
-                .HasDatabaseName("IX_ConnectionLogs_ConnectedAt");
+                .HasName("IX_ConnectionLogs_ConnectedAt");
 
             modelBuilder.Entity<ConnectionLog>()
                 .HasIndex(e => e.DeviceId)
-                .HasDatabaseName("IX_ConnectionLogs_DeviceId");
+                .HasName("IX_ConnectionLogs_DeviceId");
 
             // Seed inicial de configurações padrão
             modelBuilder.Entity<AppSettings>().HasData(

@@ -309,7 +309,7 @@ namespace OCRNotesTray.Forms
         /// Escape is handled here, before any focused button sees it, so cancel works whichever
         /// control has focus.
         /// </summary>
-        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        protected override bool ProcessCmdKey(ref System.Windows.Forms.Message msg, Keys keyData)
         {
             // ESC para cancelar
             if (keyData == Keys.Escape)

@@ -6,19 +6,6 @@ using System.Text.Json.Serialization;
 
 namespace OCRNotesTray.Models;
 
-// Tipos de mensagem para comunicação
-public enum MessageType
-{
-    NoteShare,      // Compartilhamento de anotação
-    ConnectionTest, // Teste de conexão
-    StatusRequest,  // Solicitação de status
-    StatusResponse, // Resposta de status
-    Heartbeat,      // Sinal de vida
-    FileTransfer,   // Transferência de arquivo
-    Command,        // Comando remoto
-    ClipboardSync   // Sincronização de Clipboard
-}
-
 // Informações de conexão
 public class ConnectionInfo
 {

@@ -58,6 +58,3 @@ public class ScreenCapture
     }
 }
 
-public class ScreenCaptureSource
-{
-}

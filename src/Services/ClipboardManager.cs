@@ -300,9 +300,7 @@ public class ClipboardManager : IDisposable
     {
         try
         {
-            // keepFavorites is false, so favourites are removed as well, despite what the log line
-            // says.
-            await _databaseService.ClearClipboardHistoryAsync(keepFavorites: false);
+            await _databaseService.ClearClipboardHistoryAsync(includeFavorites: false);
             Console.WriteLine("✅ Histórico do clipboard limpo (favoritos preservados)");
             HistoryUpdated?.Invoke();
         }
@@ -367,14 +365,4 @@ public class ClipboardManager : IDisposable
 public class ClipboardHistory
 {
     public List<ClipboardItem> Items { get; set; } = new();
-}
-
-public class ClipboardItem
-{
-    public int Id { get; set; }
-    public string Content { get; set; } = "";
-    public DateTime Timestamp { get; set; }
-    public string Source { get; set; } = "";
-    public string Type { get; set; } = "Text";
-    public bool IsFavorite { get; set; } = false;
 }

@@ -459,7 +459,7 @@ namespace OCRNotesTray.Views
         /// <summary>
         /// Event handler quando nota é recebida
         /// </summary>
-        private void HandleNoteReceived(Message message)
+        private void HandleNoteReceived(Models.Message message)
         {
             var content = message.Content ?? "";
             // "..." is appended even when the note is shorter than 50 characters; a null Content

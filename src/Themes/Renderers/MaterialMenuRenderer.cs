@@ -13,6 +13,11 @@ public class MaterialMenuRenderer : ToolStripProfessionalRenderer
     /// </summary>
     private readonly dynamic _colors;
 
+    public MaterialMenuRenderer(dynamic colors) : base(new MaterialColorTable(colors))
+    {
+        _colors = colors;
+    }
+
     protected override void OnRenderItemText(ToolStripItemTextRenderEventArgs e)
     {
         // Material text colors
