@@ -182,6 +182,11 @@ namespace OCRNotesTray.Services
         public string? OCRLanguages { get; set; } = "por+eng";
 
         /// <summary>
+        /// OCR: Endereço de onde os arquivos {código}.traineddata são baixados
+        /// </summary>
+        public string OCRLanguagesDownloadUrl { get; set; } = "https://github.com/tesseract-ocr/tessdata/raw/main";
+
+        /// <summary>
         /// OCR: Adicionar ao histórico
         /// </summary>
         public bool OCRAddToHistory { get; set; } = true;

@@ -5,7 +5,6 @@ namespace OCRNotesTray.Tests;
 
 public class DatabaseServiceTests
 {
-    public DatabaseServiceTests() => TestEnvironment.Init();
 
     [Fact]
     public async Task ClipboardEntryIsStoredAndReadBack()

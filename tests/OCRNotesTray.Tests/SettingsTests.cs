@@ -5,7 +5,6 @@ namespace OCRNotesTray.Tests;
 
 public class SettingsTests
 {
-    public SettingsTests() => TestEnvironment.Init();
 
     [Fact]
     public void SavedSettingsAreLoadedByTheNextStart()

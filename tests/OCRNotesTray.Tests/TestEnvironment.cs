@@ -1,22 +1,19 @@
-using Xunit;
+using System.Runtime.CompilerServices;
 
 namespace OCRNotesTray.Tests;
 
 /// <summary>
-/// Aponta a pasta de configuração (ApplicationData do Mono) para uma pasta temporária,
-/// para que os testes nunca toquem nos arquivos do usuário.
+/// Aponta a pasta de configuração (ApplicationData do Mono) para uma pasta temporária antes de
+/// qualquer teste, para que os testes nunca toquem nos arquivos do usuário.
 /// </summary>
 public static class TestEnvironment
 {
     public static readonly string ConfigHome = Path.Combine(Path.GetTempPath(), "ocrnotes-tests-" + Guid.NewGuid().ToString("N"));
 
-    public static string AppFolder => Path.Combine(ConfigHome, "OCRNotesTray");
-
-    static TestEnvironment()
+    [ModuleInitializer]
+    public static void Init()
     {
         Directory.CreateDirectory(ConfigHome);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
     }
-
-    public static void Init() { }
 }
