@@ -237,6 +237,11 @@ namespace OCRNotesTray.Services
         public DateTime LastUpdateCheck { get; set; } = DateTime.MinValue;
 
         /// <summary>
+        /// Endereço do feed de atualizações (JSON com "version" e "downloadUrl"); vazio desativa a busca
+        /// </summary>
+        public string UpdateFeedUrl { get; set; } = "";
+
+        /// <summary>
         /// Idioma da interface
         /// </summary>
         public string? InterfaceLanguage { get; set; }

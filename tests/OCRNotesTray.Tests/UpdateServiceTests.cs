@@ -1,0 +1,47 @@
+using System.Net.Http;
+using OCRNotesTray.Services;
+using Xunit;
+
+namespace OCRNotesTray.Tests;
+
+public class UpdateServiceTests : IDisposable
+{
+    private static readonly string RunningVersion = typeof(UpdateService).Assembly.GetName().Version!.ToString();
+    private readonly string _feedFolder = Directory.CreateDirectory(Path.Combine(TestEnvironment.ConfigHome, "feed")).FullName;
+    private readonly LoopbackFileServer _server;
+    private readonly SettingsService _settings = new();
+
+    public UpdateServiceTests()
+    {
+        _server = new LoopbackFileServer(_feedFolder);
+        _settings.Settings.UpdateFeedUrl = _server.Url + "/feed.json";
+    }
+
+    public void Dispose() => _server.Dispose();
+
+    private void Feed(string version) =>
+        File.WriteAllText(Path.Combine(_feedFolder, "feed.json"), $"{{\"version\":\"{version}\",\"downloadUrl\":\"Setup.exe\"}}");
+
+    [Fact]
+    public async Task NewerVersionInTheFeedIsFoundWithItsDownloadAddress()
+    {
+        Feed("99.0.0");
+        var info = await new UpdateService(_settings).CheckForUpdatesAsync();
+        Assert.Equal("99.0.0", info!.Version);
+        Assert.Equal(_server.Url + "/Setup.exe", info.DownloadUrl);
+    }
+
+    [Fact]
+    public async Task RunningVersionInTheFeedIsNotAnUpdate()
+    {
+        Feed(RunningVersion);
+        Assert.Null(await new UpdateService(_settings).CheckForUpdatesAsync());
+    }
+
+    [Fact]
+    public async Task UnreachableFeedFailsTheCheck()
+    {
+        _server.Dispose();
+        await Assert.ThrowsAnyAsync<HttpRequestException>(() => new UpdateService(_settings).CheckForUpdatesAsync());
+    }
+}
