@@ -69,8 +69,8 @@ namespace OCRNotesTray.Controllers
             // Inicializar serviços
             _knownDevicesManager = new KnownDevicesManager();
             _qrCodeService = new QRCodeService();
-            _themeManager = new ThemeManager(_settingsService);
             _materialThemeManager = new MaterialThemeManager(_settingsService);
+            _themeManager = _materialThemeManager;
             _updateService = new UpdateService(_settingsService);
             
             // Inicializar sistema de localização
