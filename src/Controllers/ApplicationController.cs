@@ -179,10 +179,9 @@ namespace OCRNotesTray.Controllers
                     SessionId = "simple"
                 };
 
-                // Exibir QR Code automaticamente
-                _qrCodeService.ShowQRCode(connectionInfo);
-
+                // A janela do QR Code é modal e só fecha quando o telefone conecta
                 OnStatusChanged?.Invoke("Aguardando conexão...");
+                _qrCodeService.ShowQRCode(connectionInfo);
                 
                 return true;
             }

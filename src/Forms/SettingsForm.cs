@@ -59,7 +59,6 @@ namespace OCRNotesTray.Forms
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
-            this.Font = new Font("Segoe UI", 9F);
 
             var tabs = new TabControl { Dock = DockStyle.Fill };
 
@@ -149,7 +148,7 @@ namespace OCRNotesTray.Forms
 
         private CheckBox AddCheck(FlowLayoutPanel panel, string textKey, bool value)
         {
-            var check = new CheckBox { Name = textKey, Text = T(textKey), Checked = value, AutoSize = true };
+            var check = new CheckBox { Name = textKey, Text = T(textKey), Checked = value, Width = 560 };
             panel.Controls.Add(check);
             return check;
         }

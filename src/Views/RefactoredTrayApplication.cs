@@ -66,6 +66,7 @@ public class RefactoredTrayApplication : IDisposable
                 // Modal: blocks the caller until the manager closes, so at startup the tray loop
                 // waits behind it.
                 languageManagerForm.ShowDialog();
+                _applicationController.OCRController.ReinitializeOCR();
             }
 
             // Reached only when no exception is thrown; an error before this line leaves the

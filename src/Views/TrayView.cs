@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using OCRNotesTray.Controllers;
 using OCRNotesTray.Models;
@@ -23,6 +24,9 @@ namespace OCRNotesTray.Views
         private string _currentStatus = "Desconectado";
         private bool _isUpdatingMenu = false;
         private DateTime _lastUpdateTime = DateTime.MinValue;
+        private ToolStripMenuItem? _syncMenuItem;
+        private readonly Thread _uiThread = Thread.CurrentThread;
+        private SynchronizationContext? _uiContext;
 
         public TrayView(ApplicationController applicationController)
         {
@@ -30,7 +34,20 @@ namespace OCRNotesTray.Views
             _currentStatus = _applicationController.Localization.GetString("app.disconnected");
 
             InitializeTrayIcon();
+            _uiContext = SynchronizationContext.Current;
             SetupEventHandlers();
+        }
+
+        /// <summary>
+        /// Eventos do socket, do monitor de clipboard e das capturas chegam em threads de trabalho;
+        /// o menu e o ícone só são refeitos no thread da interface. True quando a chamada foi repassada.
+        /// </summary>
+        private bool PostToUiThread(Action action)
+        {
+            if (_uiContext == null || Thread.CurrentThread == _uiThread)
+                return false;
+            _uiContext.Post(_ => action(), null);
+            return true;
         }
 
         /// <summary>
@@ -57,19 +74,6 @@ namespace OCRNotesTray.Views
             _contextMenu.ShowCheckMargin = false;
             _contextMenu.ImageScalingSize = new Size(24, 24);
 
-            // Aplicar Material Design diretamente se habilitado
-            if (_applicationController.MaterialThemeManager?.MaterialModeEnabled == true)
-            {
-                ApplyMaterialDesignToMenu(_contextMenu);
-                Console.WriteLine("🎨 TrayView: Material Design aplicado ao ContextMenuStrip");
-            }
-            else
-            {
-                // Aplicar tema padrão
-                _applicationController.ThemeManager.ApplyTheme(_contextMenu);
-                Console.WriteLine("🎨 TrayView: Tema padrão aplicado ao ContextMenuStrip pelo ThemeManager");
-            }
-
             // Seção de Clipboard
             CreateClipboardSection();
 
@@ -85,7 +89,7 @@ namespace OCRNotesTray.Views
             // Seção de Screen Capture Options
             CreateScreenCaptureOptionsSection();
 
-            var ocrMenu = new ToolStripMenuItem(_applicationController.Localization.GetString("ocr.title"))
+            var ocrMenu = new ToolStripMenuItem($"🔍 {_applicationController.Localization.GetString("ocr.title")}")
             {
                 Font = new Font("Segoe UI", 9, FontStyle.Bold),
                 ForeColor = GetThemeColor("secondary")
@@ -105,10 +109,14 @@ namespace OCRNotesTray.Views
 
             ocrMenu.DropDownItems.Add(_applicationController.Localization.GetString("ocr.from_clipboard"), null, OnOCRFromClipboard);
             ocrMenu.DropDownItems.Add(_applicationController.Localization.GetString("ocr.from_file"), null, OnOCRFromFile);
+            ocrMenu.DropDownItems.Add(new ToolStripSeparator());
+            ocrMenu.DropDownItems.Add($"🔄 {_applicationController.Localization.GetString(_applicationController.Settings.Settings.EnableAutoOCR ? "ocr.auto_ocr_on" : "ocr.auto_ocr_off")}", null, OnToggleAutoOCR);
+            ocrMenu.DropDownItems.Add(_applicationController.Localization.GetString("ocr.manage_languages"), null, OnManageOCRLanguages);
+            ocrMenu.DropDownItems.Add(_applicationController.Localization.GetString("ocr.settings"), null, OnShowOCRSettings);
             _contextMenu.Items.Add(ocrMenu);
 
             // Seção de Conexão
-            var connectionMenu = new ToolStripMenuItem($"{_applicationController.Localization.GetString("app.status")}: {_applicationController.Localization.GetString("app.disconnected")}")
+            var connectionMenu = new ToolStripMenuItem($"🔗 {_applicationController.Localization.GetString("app.status")}: {_currentStatus}")
             {
                 Font = new Font("Segoe UI", 9, FontStyle.Bold),
                 ForeColor = GetThemeColor("primary")
@@ -117,6 +125,7 @@ namespace OCRNotesTray.Views
             connectionMenu.DropDownItems.Add(_applicationController.Localization.GetString("connection.known_devices"), null, OnShowKnownDevices);
             connectionMenu.DropDownItems.Add(_applicationController.Localization.GetString("connection.select_network"), null, OnShowNetworkSelection);
             connectionMenu.DropDownItems.Add(_applicationController.Localization.GetString("connection.force_reset"), null, OnForceResetState);
+            connectionMenu.DropDownItems.Add(_applicationController.Localization.GetString("app.status"), null, OnShowStatus);
             _contextMenu.Items.Add(connectionMenu);
 
             var settingsItem = new ToolStripMenuItem($"⚙️ {_applicationController.Localization.GetString("app.settings")}")
@@ -135,6 +144,19 @@ namespace OCRNotesTray.Views
             };
             exitItem.Click += OnExitApplication;
             _contextMenu.Items.Add(exitItem);
+
+            // Aplicar Material Design diretamente se habilitado (depois dos itens, para os submenus)
+            if (_applicationController.MaterialThemeManager?.MaterialModeEnabled == true)
+            {
+                ApplyMaterialDesignToMenu(_contextMenu);
+                Console.WriteLine("🎨 TrayView: Material Design aplicado ao ContextMenuStrip");
+            }
+            else
+            {
+                // Aplicar tema padrão
+                _applicationController.ThemeManager.ApplyTheme(_contextMenu);
+                Console.WriteLine("🎨 TrayView: Tema padrão aplicado ao ContextMenuStrip pelo ThemeManager");
+            }
 
             Console.WriteLine("✅ TrayView: ContextMenuStrip criado com renderer customizado");
         }
@@ -210,6 +232,11 @@ namespace OCRNotesTray.Views
             };
             historyItem.Click += OnShowClipboardHistory;
             _contextMenu.Items.Add(historyItem);
+
+            // Sincronização do clipboard com o Android e limpeza do histórico
+            _syncMenuItem = new ToolStripMenuItem(GetSyncMenuText(), null, OnToggleClipboardSync);
+            _contextMenu.Items.Add(_syncMenuItem);
+            _contextMenu.Items.Add(_applicationController.Localization.GetString("clipboard.clear_history"), null, OnClearClipboardHistory);
         }
 
         /// <summary>
@@ -405,6 +432,7 @@ namespace OCRNotesTray.Views
         /// </summary>
         private void HandleDeviceConnected(DeviceConnection device)
         {
+            if (PostToUiThread(() => HandleDeviceConnected(device))) return;
             _isConnected = true;
             // The sync flag is read from the controller, not assumed, because connecting does not
             // itself turn sync on.
@@ -424,6 +452,7 @@ namespace OCRNotesTray.Views
         /// </summary>
         private void HandleDeviceDisconnected()
         {
+            if (PostToUiThread(() => HandleDeviceDisconnected())) return;
             _isConnected = false;
             _isClipboardSyncEnabled = false;
             _currentStatus = _applicationController.Localization.GetString("app.disconnected");
@@ -438,6 +467,7 @@ namespace OCRNotesTray.Views
         /// </summary>
         private void HandleStatusChanged(string status)
         {
+            if (PostToUiThread(() => HandleStatusChanged(status))) return;
             _currentStatus = status;
             UpdateTrayIcon(); // Atualizar ícone quando status mudar
             UpdateMenuItems();
@@ -448,6 +478,7 @@ namespace OCRNotesTray.Views
         /// </summary>
         private void HandleError(string message, Exception exception)
         {
+            if (PostToUiThread(() => HandleError(message, exception))) return;
             ShowBalloonTip("Erro", message, ToolTipIcon.Error);
             Console.WriteLine($"❌ Erro: {message}");
             if (exception != null)
@@ -461,6 +492,7 @@ namespace OCRNotesTray.Views
         /// </summary>
         private void HandleNoteReceived(Models.Message message)
         {
+            if (PostToUiThread(() => HandleNoteReceived(message))) return;
             var content = message.Content ?? "";
             // "..." is appended even when the note is shorter than 50 characters; a null Content
             // is treated as empty, so Substring always receives a valid length.
@@ -472,6 +504,7 @@ namespace OCRNotesTray.Views
         /// </summary>
         private void HandleClipboardHistoryUpdated()
         {
+            if (PostToUiThread(() => HandleClipboardHistoryUpdated())) return;
             Console.WriteLine("🔄 TrayView: Recebido evento HandleClipboardHistoryUpdated");
 
             // Proteção contra recursão e updates em sequência
@@ -658,8 +691,21 @@ namespace OCRNotesTray.Views
 
         private void OnShowNetworkSelection(object? sender, EventArgs e)
         {
-            MessageBox.Show("Funcionalidade de seleção de rede ainda não implementada", "Em Desenvolvimento",
-                MessageBoxButtons.OK, MessageBoxIcon.Information);
+            try
+            {
+                using var form = new Forms.NetworkSelectionForm();
+                if (form.ShowDialog() == DialogResult.OK && !string.IsNullOrEmpty(form.SelectedIP))
+                {
+                    // O IP escolhido é o preferido de SocketServer.GetLocalIP no próximo QR Code
+                    Properties.Settings.Default.PreferredIP = form.SelectedIP;
+                    Properties.Settings.Default.Save();
+                    ShowBalloonTip("Rede", $"Interface selecionada: {form.SelectedIP}", ToolTipIcon.Info);
+                }
+            }
+            catch (Exception ex)
+            {
+                ShowBalloonTip("Erro", $"Erro ao abrir seleção de rede: {ex.Message}", ToolTipIcon.Error);
+            }
         }
 
         private void OnForceResetState(object? sender, EventArgs e)
@@ -675,6 +721,9 @@ namespace OCRNotesTray.Views
             }
         }
 
+
+        private string GetSyncMenuText() =>
+            $"🔄 {_applicationController.Localization.GetString(_isClipboardSyncEnabled ? "clipboard.sync_on" : "clipboard.sync_off")}";
 
         private void OnToggleClipboardSync(object? sender, EventArgs e)
         {
@@ -898,6 +947,9 @@ namespace OCRNotesTray.Views
                 {
                     Console.WriteLine("⚠️ TrayView: Menu de status não encontrado");
                 }
+
+                if (_syncMenuItem != null)
+                    _syncMenuItem.Text = GetSyncMenuText();
 
                 UpdateOCRMenuItems();
             }
