@@ -223,11 +223,7 @@ namespace OCRNotesTray.Forms
 
             // Tema e idioma gravam as próprias configurações e avisam quem os segue
             if (cmbTheme.SelectedIndex >= 0)
-            {
-                var themeId = ((string[])cmbTheme.Tag)[cmbTheme.SelectedIndex];
-                if (themeId != _themeManager.CurrentTheme?.Id)
-                    _themeManager.ChangeTheme(themeId);
-            }
+                _themeManager.ChangeTheme(((string[])cmbTheme.Tag)[cmbTheme.SelectedIndex]);
             if (cmbLanguage.SelectedIndex >= 0)
                 _localization.SetLanguage(((string[])cmbLanguage.Tag)[cmbLanguage.SelectedIndex]);
 

@@ -337,6 +337,8 @@ namespace OCRNotesTray.Themes
                 {
                     _currentMaterialTheme = _materialThemes[materialKey];
                     _currentThemeKey = materialKey;
+                    // Gravado para que LoadSettings e o próximo início sigam o tema escolhido
+                    SaveMaterialSettings();
                     OnMaterialThemeChanged?.Invoke();
                     Console.WriteLine($"🎨 MaterialThemeManager: Synced to {materialKey}");
                 }

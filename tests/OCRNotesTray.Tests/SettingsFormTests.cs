@@ -40,6 +40,7 @@ public class SettingsFormTests
         Assert.False(saved.ShouldShowConfirmation(ConfirmationType.ClearHistory));
         Assert.True(saved.ShouldShowConfirmation(ConfirmationType.ExitApplication));
         Assert.Equal("dark", app.ThemeManager.CurrentTheme!.Id);
+        Assert.True(app.MaterialThemeManager.IsDarkTheme);
         // ApplySettings registrou o novo atalho
         Ui.Press("ctrl+alt+j");
         Assert.True(Ui.PumpUntil(() => statuses.Contains("Processando OCR...")));

@@ -3,7 +3,8 @@ using System.Runtime.CompilerServices;
 namespace OCRNotesTray.Tests;
 
 /// <summary>
-/// Aponta a pasta de configuração (ApplicationData do Mono) para uma pasta temporária antes de
+/// Aponta as pastas de configuração e de dados (ApplicationData e LocalApplicationData do Mono)
+/// para uma pasta temporária antes de
 /// qualquer teste, para que os testes nunca toquem nos arquivos do usuário.
 /// </summary>
 public static class TestEnvironment
@@ -15,5 +16,6 @@ public static class TestEnvironment
     {
         Directory.CreateDirectory(ConfigHome);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", ConfigHome);
     }
 }
