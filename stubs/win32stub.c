@@ -1,17 +1,25 @@
 /*
- * Stand-in for the Windows user32 calls the program makes, for running under Mono on X11
- * (Windows only has the real ones). stubs/Mono.targets builds it into the output as
- * libwin32stub.so and maps user32.dll to it in OCRNotesTray.exe.config.
+ * Stand-in for the Windows user32 and gdi32 calls the program makes, for running under Mono on
+ * X11 (Windows only has the real ones). stubs/Mono.targets builds it into the output as
+ * libwin32stub.so and maps user32.dll and gdi32.dll to it in OCRNotesTray.exe.config.
  *
  * Global hotkeys: RegisterHotKey grabs the key on the X root window (XGrabKey) over its own display
  * connection, watched by a thread; a press posts WM_HOTKEY to the registering window the way Mono's
  * Windows Forms posts messages: an X ClientMessage of type _SWF_PostMessageAtom holding the window
  * handle, the message, wParam (the id) and lParam (key << 16 | modifiers).
+ *
+ * Screen capture: GetDesktopWindow gives the X root window; a DC is a small struct holding the
+ * selected bitmap; CreateCompatibleBitmap makes a libgdiplus bitmap over its own pixel buffer (what
+ * Mono's Image.FromHbitmap takes as an HBITMAP); BitBlt reads the root window with XGetImage into
+ * that buffer. libgdiplus must already be started, as it is once the program has drawn anything.
  */
 #include <X11/Xlib.h>
+#include <X11/Xutil.h>
 #include <X11/keysym.h>
 #include <poll.h>
 #include <pthread.h>
+#include <stdint.h>
+#include <stdlib.h>
 
 #define WM_HOTKEY 0x0312
 #define MOD_ALT 1
@@ -156,4 +164,107 @@ int UnregisterHotKey(Window hwnd, int id)
     if (found) XFlush(dpy);
     pthread_mutex_unlock(&lock);
     return found;
+}
+
+/* ---- Screen capture ---- */
+
+#define PixelFormat32bppARGB 0x26200A
+#define MAX_BITMAPS 16
+
+extern int GdipCreateBitmapFromScan0(int width, int height, int stride, int format, uint8_t *scan0, void **bitmap);
+extern int GdipDisposeImage(void *image);
+
+typedef struct { Window window; void *bitmap; } DC;
+typedef struct { void *bitmap; uint32_t *pixels; int width, height; } Bitmap;
+
+static Bitmap bitmaps[MAX_BITMAPS];
+
+static Bitmap *find_bitmap(void *bitmap)
+{
+    for (int i = 0; i < MAX_BITMAPS; i++)
+        if (bitmaps[i].bitmap && bitmaps[i].bitmap == bitmap) return &bitmaps[i];
+    return NULL;
+}
+
+Window GetDesktopWindow(void)
+{
+    pthread_mutex_lock(&lock);
+    Window root = open_display() ? DefaultRootWindow(dpy) : 0;
+    pthread_mutex_unlock(&lock);
+    return root;
+}
+
+DC *GetWindowDC(Window window)
+{
+    DC *dc = calloc(1, sizeof(DC));
+    dc->window = window;
+    return dc;
+}
+
+DC *CreateCompatibleDC(DC *unused) { return calloc(1, sizeof(DC)); }
+
+int ReleaseDC(Window unused, DC *dc) { free(dc); return 1; }
+
+int DeleteDC(DC *dc) { free(dc); return 1; }
+
+void *CreateCompatibleBitmap(DC *unused, int width, int height)
+{
+    Bitmap *slot = NULL;
+    for (int i = 0; !slot && i < MAX_BITMAPS; i++)
+        if (!bitmaps[i].bitmap) slot = &bitmaps[i];
+    if (!slot || width <= 0 || height <= 0) return NULL;
+    uint32_t *pixels = calloc((size_t)width * height, 4);
+    void *bitmap = NULL;
+    if (GdipCreateBitmapFromScan0(width, height, width * 4, PixelFormat32bppARGB, (uint8_t *)pixels, &bitmap) != 0) {
+        free(pixels);
+        return NULL;
+    }
+    *slot = (Bitmap){ bitmap, pixels, width, height };
+    return bitmap;
+}
+
+void *SelectObject(DC *dc, void *bitmap)
+{
+    void *old = dc->bitmap;
+    dc->bitmap = bitmap;
+    return old;
+}
+
+int DeleteObject(void *bitmap)
+{
+    Bitmap *b = find_bitmap(bitmap);
+    if (!b) return 0;
+    GdipDisposeImage(b->bitmap);
+    free(b->pixels);
+    *b = (Bitmap){ 0 };
+    return 1;
+}
+
+/* Copies the part of the source window that lies on the screen into the selected bitmap */
+int BitBlt(DC *dest, int x, int y, int width, int height, DC *src, int x_src, int y_src, unsigned rop)
+{
+    Bitmap *b = dest ? find_bitmap(dest->bitmap) : NULL;
+    if (!b || !src || !src->window) return 0;
+    pthread_mutex_lock(&lock);
+    int ok = 0;
+    if (open_display()) {
+        int left = x_src < 0 ? 0 : x_src, top = y_src < 0 ? 0 : y_src;
+        int right = x_src + width, bottom = y_src + height;
+        if (right > DisplayWidth(dpy, DefaultScreen(dpy))) right = DisplayWidth(dpy, DefaultScreen(dpy));
+        if (bottom > DisplayHeight(dpy, DefaultScreen(dpy))) bottom = DisplayHeight(dpy, DefaultScreen(dpy));
+        XImage *image = right > left && bottom > top
+            ? XGetImage(dpy, src->window, left, top, right - left, bottom - top, AllPlanes, ZPixmap) : NULL;
+        if (image) {
+            for (int row = 0; row < bottom - top; row++)
+                for (int col = 0; col < right - left; col++) {
+                    int bx = x + left - x_src + col, by = y + top - y_src + row;
+                    if (bx >= 0 && by >= 0 && bx < b->width && by < b->height)
+                        b->pixels[by * b->width + bx] = 0xFF000000u | (XGetPixel(image, col, row) & 0xFFFFFF);
+                }
+            XDestroyImage(image);
+            ok = 1;
+        }
+    }
+    pthread_mutex_unlock(&lock);
+    return ok;
 }

@@ -157,17 +157,18 @@ namespace OCRNotesTray.Forms
                     Console.WriteLine($"✅ Offset do overlay: Left={Left}, Top={Top}");
                     Console.WriteLine($"✅ Área global (tela): {globalRectangle}");
                     Console.WriteLine($"✅ Tela virtual: {SystemInformation.VirtualScreen}");
+                    // The overlay closes, and the close reaches the screen, before the area is
+                    // handed on, so the capture does not hold its border and size label.
+                    Close();
+                    Application.DoEvents();
                     OnAreaSelected?.Invoke(globalRectangle);
                 }
                 else
                 {
                     Console.WriteLine("⚠\uFE0F Área muito pequena, cancelando seleção");
                     OnSelectionCancelled?.Invoke();
+                    Close();
                 }
-
-                // The form is closed in both branches, after the handlers have run, so a handler
-                // sees the overlay still open.
-                Close();
             }
         }
 

@@ -603,6 +603,8 @@ namespace OCRNotesTray.Forms
                 if (_currentTool == DrawingTool.Text)
                 {
                     ShowTextInput(e.Location);
+                    // The modal text input takes the MouseUp, so the stroke ends here
+                    _isDrawing = false;
                 }
                 else
                 {
@@ -909,8 +911,8 @@ namespace OCRNotesTray.Forms
                 OnClose();
             }
 
-            // Processar atalhos das ferramentas no vertical
-            var tool = e.KeyCode switch
+            // Processar atalhos das ferramentas no vertical (Ctrl+letra são os atalhos acima)
+            var tool = e.Control ? _currentTool : e.KeyCode switch
             {
                 Keys.P => DrawingTool.Pen,
                 Keys.H => DrawingTool.Highlighter, 
@@ -923,6 +925,7 @@ namespace OCRNotesTray.Forms
             };
 
             _verticalToolbar.SelectTool(tool);
+            OnToolSelected(tool);
         }
 
         private void OnMainWindowMoved(object? sender, EventArgs e)
