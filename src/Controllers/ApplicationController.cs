@@ -465,7 +465,8 @@ namespace OCRNotesTray.Controllers
         /// </summary>
         private void HandleClipboardChanged(string content)
         {
-            if (_clipboardSyncEnabled && IsConnected)
+            // Uma imagem chega sem texto: só o texto vai para o Android
+            if (_clipboardSyncEnabled && IsConnected && content.Length > 0)
             {
                 _ = Task.Run(async () =>
                 {
@@ -546,8 +547,9 @@ namespace OCRNotesTray.Controllers
             
             // Check if this is a language-related error and automatically open language manager
             if (message.Contains("Nenhum idioma OCR instalado") || 
-                message.Contains("idiomas não estão instalados") ||
-                message.Contains("arquivos de idioma"))
+                message.Contains("não estão instalados") ||
+                message.Contains("arquivos de idioma") ||
+                message.Contains("OCR não disponível"))
             {
                 System.Console.WriteLine($"✅ ApplicationController: Detectado erro de idiomas - abrindo gerenciador...");
                 

@@ -57,6 +57,10 @@ public class ClipboardController : IDisposable
     /// so copying the same text twice in a row adds one entry.
     /// </summary>
     private string _lastClipboardContent = "";
+    /// <summary>
+    /// Stands in _lastClipboardContent for an image, so each copied image is announced once.
+    /// </summary>
+    private const string ImageOnClipboard = "\0image";
 
     public ClipboardController()
     {
@@ -113,7 +117,7 @@ public class ClipboardController : IDisposable
     /// <summary>
     /// Recebe conteúdo do Android e atualiza clipboard local
     /// </summary>
-    public void SetClipboardFromRemote(string content)
+    public void SetClipboardFromRemote(string content, string? historySource = "Android")
     {
         // Null or empty content is ignored, so the clipboard is never cleared from the phone side.
         if (string.IsNullOrEmpty(content)) return;
@@ -159,8 +163,9 @@ public class ClipboardController : IDisposable
             // Windows copy.
             _lastClipboardContent = content;
 
-            // Adicionar ao histórico também quando vem do Android
-            AddToHistory(content, "Android");
+            // Adicionar ao histórico também quando vem do Android (o OCR decide o seu próprio)
+            if (historySource != null)
+                AddToHistory(content, historySource);
         }
         catch (Exception ex)
         {
@@ -251,7 +256,8 @@ public class ClipboardController : IDisposable
             {
                 // Persisted after the in-memory insert, so the UI shows the item even when the
                 // save fails or reports false.
-                if (await _databaseService.AddClipboardEntryAsync(content, source, "Text"))
+                // Same timestamp as the item in memory, which is what removal matches on
+                if (await _databaseService.AddClipboardEntryAsync(content, source, "Text", item.Timestamp))
                 {
                     Console.WriteLine($"💾 Item salvo no banco: [{source}] - {content[..Math.Min(30, content.Length)]}...");
                 }
@@ -522,8 +528,8 @@ public class ClipboardController : IDisposable
 
         try
         {
-            // Only text formats are recorded here; an image copy produces no history entry and no
-            // OnClipboardChanged event.
+            // Only text formats are recorded here; an image copy produces no history entry, only an
+            // OnClipboardChanged event with empty text.
             if (Clipboard.ContainsText())
             {
                 var currentContent = Clipboard.GetText();
@@ -539,6 +545,13 @@ public class ClipboardController : IDisposable
 
                     Console.WriteLine($"📋 Nova entrada detectada: {currentContent[..Math.Min(50, currentContent.Length)]}...");
                 }
+            }
+            // Imagens não entram no histórico, mas avisam quem as processa (OCR automático)
+            else if (Clipboard.ContainsImage() && _lastClipboardContent != ImageOnClipboard)
+            {
+                _lastClipboardContent = ImageOnClipboard;
+                OnClipboardChanged?.Invoke(string.Empty);
+                Console.WriteLine("📋 Nova imagem detectada no clipboard");
             }
         }
         catch (Exception ex)

@@ -181,7 +181,7 @@ public class OCRController : IDisposable
             }
             
             // Copiar para o clipboard
-            _clipboardController.SetClipboardFromRemote(extractedText);
+            _clipboardController.SetClipboardFromRemote(extractedText, historySource: null);
             Console.WriteLine($"📋 OCRController: Texto OCR copiado para clipboard");
             
             // Notificar texto extraído

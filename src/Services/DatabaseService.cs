@@ -210,7 +210,7 @@ namespace OCRNotesTray.Services
         /// <param name="source">Origem</param>
         /// <param name="contentType">Tipo de conteúdo</param>
         /// <returns>True se foi adicionado com sucesso</returns>
-        public async Task<bool> AddClipboardEntryAsync(string content, string source, string contentType = "Text")
+        public async Task<bool> AddClipboardEntryAsync(string content, string source, string contentType = "Text", DateTime? timestamp = null)
         {
             // Null or empty content is rejected before the semaphore is taken, so no lock or
             // database call is made.
@@ -245,7 +245,7 @@ namespace OCRNotesTray.Services
                         Source = source,
                         ContentType = contentType,
                         ContentLength = content.Length,
-                        Timestamp = DateTime.Now,
+                        Timestamp = timestamp ?? DateTime.Now,
                         ContentHash = contentHash
                     };
 

@@ -1,3 +1,5 @@
+using System.Text.Json;
+using Clipboard = System.Windows.Forms.Clipboard;
 using OCRNotesTray.Controllers;
 using OCRNotesTray.Models;
 using Xunit;
@@ -32,11 +34,57 @@ public class PhoneLinkTests
 
         Assert.True(app.SendHistoryItemToAndroidAsync(new ClipboardItem { Content = "para o telefone" }).Result);
 
-        var frame = phone.Receive();
-        Assert.StartsWith("PLAIN:", frame);
-        var message = System.Text.Json.JsonSerializer.Deserialize<Message>(frame.Substring(6))!;
+        var message = Frame(phone);
         Assert.Equal(MessageType.ClipboardSync, message.Type);
         Assert.Equal("para o telefone", message.Content);
+        app.StopServer();
+    }
+
+    private static Message Frame(PhoneClient phone)
+    {
+        var frame = phone.Receive();
+        Assert.StartsWith("PLAIN:", frame);
+        return JsonSerializer.Deserialize<Message>(frame.Substring(6))!;
+    }
+
+    [Fact]
+    public void EachPhoneMessageIsHandled()
+    {
+        using var app = new ApplicationController();
+        Ui.PumpUntil(() => false, 1500); // o histórico do banco termina de carregar
+        var notes = new List<string>();
+        app.OnNoteReceived += m => notes.Add(m.Content);
+        using var phone = PhoneClient.Connect(app);
+
+        phone.Send("{\"Type\":\"ClipboardSync\",\"Content\":\"texto do telefone\"}");
+        Assert.True(Ui.PumpUntil(() => app.ClipboardHistory.Any(i => i.Content == "texto do telefone" && i.Source == "Android")));
+        Assert.Equal("texto do telefone", Clipboard.GetText());
+
+        phone.Send("{\"Type\":\"NoteShare\",\"Content\":\"nota do telefone\"}");
+        Assert.True(Ui.PumpUntil(() => notes.Contains("nota do telefone")));
+        Assert.Contains(app.ClipboardHistory, i => i.Content == "nota do telefone");
+
+        phone.Send("{\"Type\":\"StatusRequest\",\"Content\":\"\"}");
+        Assert.Equal(MessageType.StatusResponse, Frame(phone).Type);
+
+        phone.Send("{\"type\":\"Heartbeat\"}");
+        Assert.Contains("HeartbeatResponse", phone.Receive());
+        app.StopServer();
+    }
+
+    [Fact]
+    public void WithSyncOnTheNextClipboardChangeGoesToThePhone()
+    {
+        using var app = new ApplicationController();
+        using var phone = PhoneClient.Connect(app);
+        app.ToggleClipboardSync();
+        Assert.True(app.IsClipboardSyncEnabled);
+
+        Clipboard.SetText("copiado no PC");
+        var sent = Task.Run(() => Frame(phone));
+        Assert.True(Ui.PumpUntil(() => sent.IsCompleted));
+        Assert.Equal(MessageType.ClipboardSync, sent.Result.Type);
+        Assert.Equal("copiado no PC", sent.Result.Content);
         app.StopServer();
     }
 }
