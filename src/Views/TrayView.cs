@@ -36,6 +36,8 @@ namespace OCRNotesTray.Views
             InitializeTrayIcon();
             _uiContext = SynchronizationContext.Current;
             SetupEventHandlers();
+            // O histórico do banco pode ter chegado antes da inscrição nos eventos
+            RefreshContextMenu();
         }
 
         /// <summary>
