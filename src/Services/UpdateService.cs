@@ -66,7 +66,9 @@ namespace OCRNotesTray.Services
 
             Console.WriteLine($"🚀 UpdateService: Iniciando instalador da versão {updateInfo.Version}");
             Process.Start(new ProcessStartInfo(installerPath) { UseShellExecute = true });
+            // Fecha as janelas e encerra o processo, liberando os arquivos para o instalador
             Application.Exit();
+            Environment.Exit(0);
         }
 
         public void Dispose()

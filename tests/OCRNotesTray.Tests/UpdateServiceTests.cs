@@ -1,4 +1,6 @@
-using System.Net.Http;
+using System.Windows.Forms;
+using OCRNotesTray.Controllers;
+using OCRNotesTray.Forms;
 using OCRNotesTray.Services;
 using Xunit;
 
@@ -17,7 +19,13 @@ public class UpdateServiceTests : IDisposable
         _settings.Settings.UpdateFeedUrl = _server.Url + "/feed.json";
     }
 
-    public void Dispose() => _server.Dispose();
+    public void Dispose()
+    {
+        _server.Dispose();
+        // Nenhum teste seguinte verifica atualizações por conta própria
+        _settings.Settings.UpdateFeedUrl = "";
+        _settings.SaveSettings();
+    }
 
     private void Feed(string version) =>
         File.WriteAllText(Path.Combine(_feedFolder, "feed.json"), $"{{\"version\":\"{version}\",\"downloadUrl\":\"Setup.exe\"}}");
@@ -39,9 +47,16 @@ public class UpdateServiceTests : IDisposable
     }
 
     [Fact]
-    public async Task UnreachableFeedFailsTheCheck()
+    public void UnreachableFeedShowsTheManualCheckError()
     {
         _server.Dispose();
-        await Assert.ThrowsAnyAsync<HttpRequestException>(() => new UpdateService(_settings).CheckForUpdatesAsync());
+        _settings.SaveSettings();
+        using var app = new ApplicationController();
+
+        var check = app.CheckForUpdatesManuallyAsync();
+        Assert.True(Ui.PumpUntil(() => check.IsCompleted, 10000));
+        Assert.False(check.Result);
+        Assert.True(Ui.PumpUntil(() => Application.OpenForms.OfType<NotificationForm>()
+            .Any(f => f.Controls[0].Text.Contains("Erro ao verificar atualizações"))));
     }
 }
