@@ -968,17 +968,14 @@ namespace OCRNotesTray.Views
         {
             try
             {
-                // The OCR submenu is located by the literal "🔍 OCR" in its text, so the match
-                // depends on what "ocr.title" returns for the current language; when nothing
-                // matches, this method changes nothing.
+                // The OCR submenu is located by the "🔍 OCR" that CreateContextMenu puts before
+                // "ocr.title", so the match depends on that title containing "OCR".
                 var ocrMenu = _contextMenu?.Items.OfType<ToolStripMenuItem>()
                     .FirstOrDefault(item => item.Text.Contains("🔍 OCR"));
 
                 if (ocrMenu != null)
                 {
-                    // Only an existing item whose text contains "Auto-OCR" is relabelled;
-                    // CreateContextMenu adds no such item, so the toggle text stays as it was
-                    // built unless an item carrying that marker is present.
+                    // The toggle added by CreateContextMenu is found by the "Auto-OCR" in its text.
                     var autoOCRItem = ocrMenu.DropDownItems.OfType<ToolStripMenuItem>()
                         .FirstOrDefault(item => item.Text.Contains("Auto-OCR"));
 
