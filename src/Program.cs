@@ -1,3 +1,4 @@
+using OCRNotesTray.Services;
 using OCRNotesTray.Views;
 using System;
 using System.Linq;
@@ -19,6 +20,7 @@ internal static class Program
     static void Main(string[] args)
     {
         ApplicationConfiguration.Initialize();
+        NotificationService.Initialize();
 
         // Verificar se deve abrir gerenciador de idiomas
         var openLanguageManager = args.Contains("--open-language-manager");

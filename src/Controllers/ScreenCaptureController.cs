@@ -126,6 +126,19 @@ namespace OCRNotesTray.Controllers
         /// </summary>
         public void CaptureFullScreen()
         {
+            // Esperar 500ms para o menu do tray se fechar antes de copiar a tela, como na seleção de área
+            var timer = new System.Windows.Forms.Timer { Interval = 500 };
+            timer.Tick += (s, e) =>
+            {
+                timer.Stop();
+                timer.Dispose();
+                CaptureFullScreenNow();
+            };
+            timer.Start();
+        }
+
+        private void CaptureFullScreenNow()
+        {
             try
             {
                 Console.WriteLine($"📸 Capturando tela completa...");

@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
+using OCRNotesTray.Forms;
 using OCRNotesTray.Services;
 using Xunit;
 
@@ -25,6 +26,21 @@ public class CaptureTests
         Assert.Equal(new Size(60, 40), capture.Image!.Size);
         var bitmap = (Bitmap)capture.Image;
         Assert.Equal(Color.FromArgb(200, 30, 60).ToArgb(), bitmap.GetPixel(30, 20).ToArgb());
+    }
+}
+
+public class NotificationThreadTests
+{
+    [Fact]
+    public void NoticeFromAWorkerThreadIsAFormOfTheUiThread()
+    {
+        Task.Run(() => NotificationService.ShowInfo("aviso do trabalho", 1000)).Wait();
+
+        NotificationForm? notice = null;
+        Assert.True(Ui.PumpUntil(() => (notice = Application.OpenForms.OfType<NotificationForm>()
+            .FirstOrDefault(f => f.Controls[0].Text.Contains("aviso do trabalho"))) != null));
+        // Um aviso de outro thread de interface faria o overlay de seleção nascer e morrer com ele
+        Assert.Same(TestEnvironment.UiThread, notice!.Invoke(new Func<Thread>(() => Thread.CurrentThread)));
     }
 }
 

@@ -1,4 +1,6 @@
 using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using OCRNotesTray.Services;
 
 namespace OCRNotesTray.Tests;
 
@@ -11,11 +13,22 @@ public static class TestEnvironment
 {
     public static readonly string ConfigHome = Path.Combine(Path.GetTempPath(), "ocrnotes-tests-" + Guid.NewGuid().ToString("N"));
 
+    /// <summary>
+    /// O thread da interface, como o de Program.Main: os avisos são mostrados nele
+    /// </summary>
+    public static Thread UiThread { get; private set; } = null!;
+
     [ModuleInitializer]
     public static void Init()
     {
         Directory.CreateDirectory(ConfigHome);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", ConfigHome);
+
+        using var ready = new ManualResetEventSlim();
+        UiThread = new Thread(() => { NotificationService.Initialize(); ready.Set(); Application.Run(); }) { IsBackground = true };
+        UiThread.SetApartmentState(ApartmentState.STA);
+        UiThread.Start();
+        ready.Wait();
     }
 }
