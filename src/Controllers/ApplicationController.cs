@@ -40,6 +40,7 @@ namespace OCRNotesTray.Controllers
         public event Action? OnClipboardHistoryUpdated;
         public event Action<string>? OnOCRTextExtracted; // 📝 Evento para OCR extraído
         public event Action<string>? OnOCRStatusChanged;  // 📊 Evento para status OCR
+        public event Action? OnExitRequested; // 🚪 O instalador de uma atualização foi iniciado
 
         // Propriedades públicas
         public bool IsConnected => _communicationController.IsConnected;
@@ -791,6 +792,9 @@ namespace OCRNotesTray.Controllers
                         // Se notificação está desabilitada, baixar silenciosamente
                         await _updateService.DownloadAndInstallUpdateAsync(updateInfo);
                     }
+
+                    // Encerrar como o item Sair do menu, liberando os arquivos para o instalador
+                    OnExitRequested?.Invoke();
                 }
             }
             catch (Exception ex)
@@ -847,6 +851,9 @@ namespace OCRNotesTray.Controllers
                 
                 // Aplicar configurações de HotKeys
                 _hotKeyService.ApplySettings();
+
+                // Os idiomas OCR salvos valem já no próximo OCR
+                _ocrController.ReinitializeOCR();
                 
                 // Aplicar configurações de tema Material
                 if (_materialThemeManager != null)

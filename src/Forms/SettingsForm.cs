@@ -70,6 +70,8 @@ namespace OCRNotesTray.Forms
             chkShowQRCodeOnStartup = AddCheck(general, "settings.show_qr_on_startup", s.ShowQRCodeOnStartup);
             numMaxHistoryItems = AddNumber(general, "settings.max_history_items", s.MaxHistoryItems);
             numMaxTrayMenuItems = AddNumber(general, "settings.max_tray_items", s.MaxTrayMenuItems);
+            var btnCheckUpdates = AddButton(general, "settings.check_updates");
+            btnCheckUpdates.Click += (sender, e) => _ = _applicationController?.CheckForUpdatesManuallyAsync();
 
             // Aparência
             var appearance = AddTab(tabs, "settings.appearance", "settings.appearance_config");

@@ -500,6 +500,7 @@ namespace OCRNotesTray.Services
             { "settings.show_qr_on_startup", "Show QR code on startup" },
             { "settings.max_history_items", "Maximum history items:" },
             { "settings.max_tray_items", "Tray menu items:" },
+            { "settings.check_updates", "🔄 Check for Updates" },
             
             // Confirmations
             { "settings.confirmations_config", "Confirmation Dialogs" },

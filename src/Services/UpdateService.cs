@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Reflection;
 using System.Text.Json;
 using System.Threading.Tasks;
-using System.Windows.Forms;
 
 namespace OCRNotesTray.Services
 {
@@ -55,7 +54,7 @@ namespace OCRNotesTray.Services
         }
 
         /// <summary>
-        /// Baixa o instalador para a pasta temporária, inicia-o e encerra a aplicação para que ele a substitua
+        /// Baixa o instalador para a pasta temporária e o inicia; quem chama encerra a aplicação para que ele a substitua
         /// </summary>
         public async Task DownloadAndInstallUpdateAsync(UpdateInfo updateInfo)
         {
@@ -66,9 +65,6 @@ namespace OCRNotesTray.Services
 
             Console.WriteLine($"🚀 UpdateService: Iniciando instalador da versão {updateInfo.Version}");
             Process.Start(new ProcessStartInfo(installerPath) { UseShellExecute = true });
-            // Fecha as janelas e encerra o processo, liberando os arquivos para o instalador
-            Application.Exit();
-            Environment.Exit(0);
         }
 
         public void Dispose()

@@ -410,6 +410,7 @@ namespace OCRNotesTray.Views
             _applicationController.OnDeviceDisconnected += HandleDeviceDisconnected;
             _applicationController.OnStatusChanged += HandleStatusChanged;
             _applicationController.OnError += HandleError;
+            _applicationController.OnExitRequested += HandleExitRequested;
             _applicationController.OnNoteReceived += HandleNoteReceived;
             _applicationController.OnClipboardHistoryUpdated += HandleClipboardHistoryUpdated;
 
@@ -773,6 +774,7 @@ namespace OCRNotesTray.Views
                 {
                     if (settingsForm.ShowDialog() == DialogResult.OK)
                     {
+                        RefreshContextMenu();
                         ShowBalloonTip("Configurações", "Configurações salvas com sucesso", ToolTipIcon.Info);
                     }
                 }
@@ -781,6 +783,12 @@ namespace OCRNotesTray.Views
             {
                 ShowBalloonTip("Erro", $"Erro ao abrir configurações: {ex.Message}", ToolTipIcon.Error);
             }
+        }
+
+        private void HandleExitRequested()
+        {
+            if (PostToUiThread(HandleExitRequested)) return;
+            OnExitApplication(this, EventArgs.Empty);
         }
 
         private void OnExitApplication(object? sender, EventArgs e)
@@ -1877,6 +1885,7 @@ namespace OCRNotesTray.Views
                 _applicationController.OnDeviceDisconnected -= HandleDeviceDisconnected;
                 _applicationController.OnStatusChanged -= HandleStatusChanged;
                 _applicationController.OnError -= HandleError;
+                _applicationController.OnExitRequested -= HandleExitRequested;
                 _applicationController.OnNoteReceived -= HandleNoteReceived;
                 _applicationController.OnClipboardHistoryUpdated -= HandleClipboardHistoryUpdated;
                 _applicationController.ThemeManager.OnThemeChanged -= HandleThemeChanged;

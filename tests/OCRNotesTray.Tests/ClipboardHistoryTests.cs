@@ -1,4 +1,3 @@
-using System.Drawing;
 using OCRNotesTray.Controllers;
 using OCRNotesTray.Services;
 using Xunit;
@@ -35,15 +34,7 @@ public class ClipboardHistoryTests
         settings.Settings.OCRAddToHistory = addToHistory;
         settings.SaveSettings();
         var word = addToHistory ? "ALPHA" : "BRAVO";
-        var image = Path.Combine(TestEnvironment.ConfigHome, word + ".png");
-        using (var bitmap = new Bitmap(400, 120))
-        using (var g = Graphics.FromImage(bitmap))
-        using (var font = new Font(FontFamily.GenericSansSerif, 40))
-        {
-            g.Clear(Color.White);
-            g.DrawString(word, font, Brushes.Black, 20, 20);
-            bitmap.Save(image);
-        }
+        var image = Ui.TextImage(word, word + ".png");
 
         using var app = new ApplicationController();
         Ui.PumpUntil(() => false, 1500); // o histórico do banco termina de carregar

@@ -1,4 +1,3 @@
-using System.Drawing;
 using OCRNotesTray.Services;
 using Xunit;
 
@@ -57,15 +56,7 @@ public class OCRLanguageTests : IDisposable
         using (var service = new OCRLanguageService())
             Assert.True(await service.DownloadLanguageAsync(await CatalogueEntry(service, "eng")));
 
-        var image = Path.Combine(TestEnvironment.ConfigHome, "word.png");
-        using (var bitmap = new Bitmap(400, 120))
-        using (var g = Graphics.FromImage(bitmap))
-        using (var font = new Font(FontFamily.GenericSansSerif, 40))
-        {
-            g.Clear(Color.White);
-            g.DrawString("HELLO", font, Brushes.Black, 20, 20);
-            bitmap.Save(image);
-        }
+        var image = Ui.TextImage("HELLO", "word.png");
 
         using var ocr = new OCRService(_settings);
         Assert.Contains("HELLO", await ocr.ExtractTextFromFileAsync(image));

@@ -47,6 +47,30 @@ public class SettingsFormTests
     }
 
     [Fact]
+    public void SavedOCRLanguageIsTheOneTheNextOCRUses()
+    {
+        Ui.InstallLanguage("eng");
+        Ui.InstallLanguage("por");
+        var settings = new SettingsService();
+        settings.Settings.OCRLanguages = "eng";
+        settings.SaveSettings();
+        var image = Ui.TextImage("Invoice ação 12", "acao.png");
+
+        using var app = new ApplicationController();
+        string? text = null;
+        app.OnOCRTextExtracted += t => text = t;
+        using var form = new SettingsForm(app.Settings, app.Localization, app);
+        form.Show();
+        Find<TextBox>(form, "settings.ocr_languages_label").Text = "por";
+        Find<Button>(form, "btnSave").PerformClick();
+
+        var ocr = app.ProcessFileOCRAsync(image);
+        Assert.True(Ui.PumpUntil(() => ocr.IsCompleted, 20000) && ocr.Result);
+        // Só o português lê o "ç" e o "ã"
+        Assert.Contains("ação", text);
+    }
+
+    [Fact]
     public void CancelLeavesTheSettingsFileUnchanged()
     {
         using var app = new ApplicationController();

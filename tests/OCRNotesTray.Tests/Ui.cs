@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Drawing;
 using System.Windows.Forms;
 
 namespace OCRNotesTray.Tests;
@@ -26,6 +27,21 @@ public static class Ui
     /// Pressiona teclas no display X, como um usuário (xdotool).
     /// </summary>
     public static void Press(string keys) => Process.Start("xdotool", "key " + keys)!.WaitForExit();
+
+    /// <summary>
+    /// Grava uma imagem com o texto em preto sobre branco, para o OCR ler; devolve o caminho.
+    /// </summary>
+    public static string TextImage(string text, string fileName)
+    {
+        var path = Path.Combine(TestEnvironment.ConfigHome, fileName);
+        using var bitmap = new Bitmap(500, 120);
+        using var g = Graphics.FromImage(bitmap);
+        using var font = new Font(FontFamily.GenericSansSerif, 36);
+        g.Clear(Color.White);
+        g.DrawString(text, font, Brushes.Black, 20, 20);
+        bitmap.Save(path);
+        return path;
+    }
 
     /// <summary>
     /// Instala um idioma do Tesseract do Debian na pasta tessdata do programa.
