@@ -946,7 +946,7 @@ namespace OCRNotesTray.Views
 
                 // Atualizar menu de status de conexão - busca mais específica
                 var connectionMenu = _contextMenu.Items.OfType<ToolStripMenuItem>()
-                    .FirstOrDefault(item => item.Text.Contains("🔗") && item.Text.Contains("Status"));
+                    .FirstOrDefault(item => item.Text.Contains("🔗") && item.Text.Contains(_applicationController.Localization.GetString("app.status")));
                 if (connectionMenu != null)
                 {
                     var oldText = connectionMenu.Text;
