@@ -395,8 +395,8 @@ public class ClipboardController : IDisposable
                     {
                         // Runs only when something was found in memory, so an entry present only
                         // in the database is not removed here.
-                        await _databaseService.RemoveClipboardEntryAsync(content, timestamp);
-                        Console.WriteLine("💾 Item removido do banco de dados");
+                        if (await _databaseService.RemoveClipboardEntryAsync(content, timestamp))
+                            Console.WriteLine("💾 Item removido do banco de dados");
                     }
                     catch (Exception ex)
                     {

@@ -39,7 +39,7 @@ namespace OCRNotesTray.Forms
         }
         
         /// <summary>
-        /// This method subscribes to the controller's events and never unsubscribes. Calling it
+        /// This method subscribes to the controller's events until the form closes. Calling it
         /// more than once adds duplicate handlers, and each history update would then reload the
         /// list once per subscription.
         /// </summary>
@@ -50,6 +50,12 @@ namespace OCRNotesTray.Forms
             // Subscrever eventos para refresh automático
             _applicationController.OnClipboardHistoryUpdated += HandleClipboardHistoryUpdated;
             _applicationController.ThemeManager.OnThemeChanged += HandleThemeChanged;
+            // Parar de ouvir ao fechar: o Invoke de uma janela fechada lançaria no thread de quem avisou
+            FormClosed += (sender, e) =>
+            {
+                applicationController.OnClipboardHistoryUpdated -= HandleClipboardHistoryUpdated;
+                applicationController.ThemeManager.OnThemeChanged -= HandleThemeChanged;
+            };
 
             // Aplicar tema inicial
             _applicationController.ThemeManager.ApplyTheme(this);

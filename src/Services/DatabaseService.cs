@@ -396,10 +396,12 @@ namespace OCRNotesTray.Services
         {
             try
             {
-                // Matches on exact content and exact timestamp. If more than one row matches, only
-                // the first one found is removed.
+                // Matches on exact content: the newest row not newer than the item, whose timestamp
+                // MoveItemToTop may have moved forward in memory only. Only that one row is removed.
                 var entry = await _context.ClipboardHistory
-                    .FirstOrDefaultAsync(e => e.Content == content && e.Timestamp == timestamp);
+                    .Where(e => e.Content == content && e.Timestamp <= timestamp)
+                    .OrderByDescending(e => e.Timestamp)
+                    .FirstOrDefaultAsync();
                     
                 if (entry != null)
                 {

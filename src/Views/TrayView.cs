@@ -446,7 +446,7 @@ namespace OCRNotesTray.Views
             Console.WriteLine($"🔗 TrayView: _isConnected = {_isConnected}, _isClipboardSyncEnabled = {_isClipboardSyncEnabled}");
 
             UpdateTrayIcon();
-            UpdateMenuItems();
+            RefreshContextMenu(); // os itens "Enviar para Android" seguem a conexão
             ShowBalloonTip("Dispositivo Conectado", $"Conectado com {device.DeviceName}", ToolTipIcon.Info);
         }
 
@@ -461,7 +461,7 @@ namespace OCRNotesTray.Views
             _currentStatus = _applicationController.Localization.GetString("app.disconnected");
 
             UpdateTrayIcon();
-            UpdateMenuItems();
+            RefreshContextMenu(); // os itens "Enviar para Android" seguem a conexão
             ShowBalloonTip("Dispositivo Desconectado", "Conexão perdida com dispositivo Android", ToolTipIcon.Warning);
         }
 

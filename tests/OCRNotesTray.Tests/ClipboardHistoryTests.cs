@@ -7,7 +7,7 @@ namespace OCRNotesTray.Tests;
 public class ClipboardHistoryTests
 {
     [Fact]
-    public void RemovedItemStaysRemovedAfterARestart()
+    public void ReusedThenRemovedItemStaysRemovedAfterARestart()
     {
         using (var clipboard = new ClipboardController())
         {
@@ -15,6 +15,7 @@ public class ClipboardHistoryTests
             clipboard.AddToHistory("remover depois", "Windows");
             var item = clipboard.History.First(i => i.Content == "remover depois");
             Ui.PumpUntil(() => false, 500); // gravado no banco
+            clipboard.CopyHistoryItemToClipboard(item); // reusado pelo menu: novo horário só na memória
             clipboard.RemoveHistoryItem(item.Timestamp, item.Content);
             Ui.PumpUntil(() => false, 500);
         }

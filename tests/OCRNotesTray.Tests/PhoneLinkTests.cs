@@ -73,6 +73,27 @@ public class PhoneLinkTests
     }
 
     [Fact]
+    public void PhoneTextAfterTheHistoryWindowClosedIsSaved()
+    {
+        using var app = new ApplicationController();
+        Ui.PumpUntil(() => false, 1500); // o histórico do banco termina de carregar
+        using (var history = new OCRNotesTray.Forms.ClipboardHistoryForm())
+        {
+            history.SetApplicationController(app);
+            history.Show();
+            history.Close();
+        }
+        using var phone = PhoneClient.Connect(app);
+
+        phone.Send("{\"Type\":\"ClipboardSync\",\"Content\":\"depois da janela\"}");
+        Assert.True(Ui.PumpUntil(() => app.ClipboardHistory.Any(i => i.Content == "depois da janela")));
+        Ui.PumpUntil(() => false, 500); // gravado no banco
+        using var database = new OCRNotesTray.Services.DatabaseService();
+        Assert.Contains(database.GetClipboardHistoryAsync(500).Result, e => e.Content == "depois da janela");
+        app.StopServer();
+    }
+
+    [Fact]
     public void WithSyncOnTheNextClipboardChangeGoesToThePhone()
     {
         using var app = new ApplicationController();

@@ -24,6 +24,10 @@ public static class TestEnvironment
         Directory.CreateDirectory(ConfigHome);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", ConfigHome);
+        // Sem verificação automática de atualizações: ela regravaria as configurações de um teste anterior no meio de outro
+        var settings = new SettingsService();
+        settings.Settings.EnableAutoUpdates = false;
+        settings.SaveSettings();
 
         using var ready = new ManualResetEventSlim();
         UiThread = new Thread(() => { NotificationService.Initialize(); ready.Set(); Application.Run(); }) { IsBackground = true };
