@@ -17,9 +17,10 @@ namespace OCRNotesTray.Services
 
         protected override void OnRenderMenuItemBackground(ToolStripItemRenderEventArgs e)
         {
-            // Cor de fundo normal SEMPRE aplicada primeiro
-            var normalBackground = new SolidBrush(_theme.Surface);
-            e.Graphics.FillRectangle(normalBackground, e.Item.Bounds);
+            // Cor de fundo normal SEMPRE aplicada primeiro; o Graphics já está nas coordenadas do item
+            var itemBounds = new Rectangle(Point.Empty, e.Item.Size);
+            using var normalBackground = new SolidBrush(_theme.Surface);
+            e.Graphics.FillRectangle(normalBackground, itemBounds);
             
             // HOVER com cor FORÇADA bem forte
             if (e.Item.Selected || e.Item.Pressed)
@@ -28,7 +29,7 @@ namespace OCRNotesTray.Services
                 Color hoverColor = Color.FromArgb(150, 150, 150); // Cinza médio forte (bem diferente do branco)
                 using (var hoverBrush = new SolidBrush(hoverColor))
                 {
-                    e.Graphics.FillRectangle(hoverBrush, e.Item.Bounds);
+                    e.Graphics.FillRectangle(hoverBrush, itemBounds);
                 }
                 
                 System.Console.WriteLine($"🎨 LightMenuRenderer: HOVER FORÇADO - cor cinza {hoverColor} sobre fundo {_theme.Surface}");
@@ -59,12 +60,12 @@ namespace OCRNotesTray.Services
 
         protected override void OnRenderSeparator(ToolStripSeparatorRenderEventArgs e)
         {
-            // Fundo do separador com cor do tema
+            // Fundo do separador com cor do tema, nas coordenadas do item (o Graphics já começa nele)
+            var bounds = new Rectangle(Point.Empty, e.Item.Size);
             using var brush = new SolidBrush(_theme.Surface);
-            e.Graphics.FillRectangle(brush, e.Item.Bounds);
+            e.Graphics.FillRectangle(brush, bounds);
             
             using var pen = new Pen(_theme.OnSurfaceVariant, 1f);
-            var bounds = e.Item.Bounds;
             var y = bounds.Top + bounds.Height / 2;
             e.Graphics.DrawLine(pen, bounds.Left + 5, y, bounds.Right - 5, y);
         }
@@ -83,8 +84,8 @@ namespace OCRNotesTray.Services
                 
                 // Ocupa toda a linha (largura completa) baseado no bounds original
                 var fullWidthBounds = new Rectangle(
-                    0, // X = 0 (início da janela)
-                    e.Item.Bounds.Y, 
+                    0, // X = 0 (início do item: o Graphics já está nas coordenadas dele)
+                    0, 
                     e.ToolStrip.Width, // Largura total da janela
                     e.Item.Bounds.Height
                 );

@@ -1,7 +1,11 @@
 using System.Drawing;
 using System.Text.Json;
+using System.Windows.Forms;
 using OCRNotesTray.Models;
+using OCRNotesTray.Services;
 using OCRNotesTray.Themes;
+using OCRNotesTray.Themes.Renderers;
+using Message = OCRNotesTray.Models.Message;
 using Xunit;
 
 namespace OCRNotesTray.Tests;
@@ -35,5 +39,35 @@ public class WireAndThemeTests
         Assert.False(theme.Configuration.AnimationsEnabled);
         Assert.Equal(200, theme.Configuration.AnimationDuration);
         File.Delete(path);
+    }
+
+    [Theory]
+    [InlineData("material")]
+    [InlineData("modern")]
+    [InlineData("dark")]
+    [InlineData("light")]
+    public void MenuSeparatorAndHoverAreDrawnOnTheirOwnRows(string theme)
+    {
+        using var menu = new ContextMenuStrip();
+        menu.Renderer = theme switch
+        {
+            "material" => new MaterialMenuRenderer(new MaterialColors()),
+            "modern" => new ModernMenuRenderer(new ThemeConfiguration()),
+            "dark" => new DarkMenuRenderer(new DarkThemePalette()),
+            _ => new LightMenuRenderer(new LightThemePalette())
+        };
+        menu.Items.AddRange(new ToolStripItem[] { new ToolStripMenuItem("Um"), new ToolStripMenuItem("Dois"), new ToolStripSeparator(), new ToolStripMenuItem("Três") });
+        menu.Show(new Point(200, 200));
+        menu.Items[3].Select();
+        Ui.PumpUntil(() => false, 500);
+        using var shot = (Bitmap)new ScreenCaptureService().CaptureArea(menu.Bounds).Image!;
+
+        // A linha do separador fica na própria faixa dele, e o destaque do item escolhido, no item
+        var separator = menu.Items[2].Bounds;
+        var column = Enumerable.Range(separator.Top, separator.Height).Select(y => shot.GetPixel(menu.Width / 2, y).ToArgb());
+        Assert.True(column.Distinct().Count() > 1);
+        var chosen = menu.Items[3].Bounds;
+        var first = menu.Items[0].Bounds;
+        Assert.NotEqual(shot.GetPixel(first.Right - 6, first.Top + first.Height / 2), shot.GetPixel(chosen.Right - 6, chosen.Top + chosen.Height / 2));
     }
 }

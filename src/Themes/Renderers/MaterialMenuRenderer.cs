@@ -42,9 +42,11 @@ public class MaterialMenuRenderer : ToolStripProfessionalRenderer
     {
         // M3-style separator
         bool isDark = IsColorDark(_colors.Surface);
+        // O Graphics já está nas coordenadas do item, então o separador começa em (0, 0)
+        var bounds = new Rectangle(Point.Empty, e.Item.Size);
         using (var brush = new SolidBrush(_colors.Surface))
         {
-            e.Graphics.FillRectangle(brush, e.Item.Bounds);
+            e.Graphics.FillRectangle(brush, bounds);
         }
         
         e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
@@ -52,7 +54,6 @@ public class MaterialMenuRenderer : ToolStripProfessionalRenderer
         // line stays faint on either theme.
         var borderColor = isDark ? Color.FromArgb(60, 255, 255, 255) : Color.FromArgb(31, 0, 0, 0);
         
-        var bounds = e.Item.Bounds;
         int y = bounds.Top + bounds.Height / 2;
         
         using (var pen = new Pen(borderColor, 1))

@@ -35,30 +35,34 @@ public class ModernMenuRenderer : ToolStripProfessionalRenderer
         }
         
         // Underline the selected item when focus indicators are enabled
+        Font? underlined = null;
         if (_themeConfig.FocusIndicators && e.Item.Selected)
         {
             // A new Font is created on each render of a selected item while focus indicators are
             // on.
-            e.TextFont = new Font(e.TextFont, FontStyle.Underline);
+            e.TextFont = underlined = new Font(e.TextFont, FontStyle.Underline);
         }
         
         // Runs after the colour and font are set so the base draw uses them.
         base.OnRenderItemText(e);
+        // A fonte sublinhada é liberada logo depois do desenho
+        underlined?.Dispose();
     }
     
     protected override void OnRenderSeparator(ToolStripSeparatorRenderEventArgs e)
     {
         // Custom separator using theme colors
+        // O Graphics já está nas coordenadas do item, então o separador começa em (0, 0)
+        var bounds = new Rectangle(Point.Empty, e.Item.Size);
         using (var brush = new SolidBrush(_colors.MenuBackground))
         {
             // Fills the whole separator area first so the background matches the menu instead of
             // the default colour.
-            e.Graphics.FillRectangle(brush, e.Item.Bounds);
+            e.Graphics.FillRectangle(brush, bounds);
         }
         
         using (var pen = new Pen(_colors.MenuSeparator, 1))
         {
-            var bounds = e.Item.Bounds;
             var y = bounds.Top + bounds.Height / 2;
             // Line is inset 8 pixels at each end and drawn at the vertical middle; a 7 pixel tall
             // item puts it at Top + 3.
