@@ -535,10 +535,28 @@ namespace OCRNotesTray.Themes
             button.Font = config.Typography.LabelLarge;
             button.Cursor = Cursors.Hand;
             
-            // Add hover effect
-            button.MouseEnter += (s, e) => button.BackColor = BlendColors(config.Colors.Primary, config.Colors.StateLayerHover);
+            // Add hover effect (removido antes, para não se acumular a cada aplicação)
+            button.MouseEnter -= OnMaterialButtonMouseEnter;
+            button.MouseEnter += OnMaterialButtonMouseEnter;
             // Leaving restores plain Primary, whatever colour the button had before styling.
-            button.MouseLeave += (s, e) => button.BackColor = config.Colors.Primary;
+            button.MouseLeave -= OnMaterialButtonMouseLeave;
+            button.MouseLeave += OnMaterialButtonMouseLeave;
+        }
+
+        /// <summary>
+        /// O hover usa o esquema atual e fica parado fora do modo Material, quando o botão já voltou
+        /// ao tema base
+        /// </summary>
+        private void OnMaterialButtonMouseEnter(object? sender, EventArgs e)
+        {
+            if (_materialModeEnabled && _currentMaterialTheme != null && sender is Button button)
+                button.BackColor = BlendColors(_currentMaterialTheme.Colors.Primary, _currentMaterialTheme.Colors.StateLayerHover);
+        }
+
+        private void OnMaterialButtonMouseLeave(object? sender, EventArgs e)
+        {
+            if (_materialModeEnabled && _currentMaterialTheme != null && sender is Button button)
+                button.BackColor = _currentMaterialTheme.Colors.Primary;
         }
 
         /// <summary>
@@ -569,39 +587,9 @@ namespace OCRNotesTray.Themes
             tabControl.ForeColor = config.Colors.OnSurface;
             tabControl.DrawMode = TabDrawMode.OwnerDrawFixed;
             
-            // Apply Material Design tab header styling
-            tabControl.DrawItem += (sender, e) =>
-            {
-                // The header is selected when e.Index equals SelectedIndex. The selected tab gets
-                // the Primary pair, and the others get SurfaceVariant with OnSurfaceVariant.
-                var tabPage = tabControl.TabPages[e.Index];
-                var tabRect = tabControl.GetTabRect(e.Index);
-                
-                // Create Material Design tab appearance
-                using (var brush = new SolidBrush(e.Index == tabControl.SelectedIndex 
-                    ? config.Colors.Primary 
-                    : config.Colors.SurfaceVariant))
-                using (var textBrush = new SolidBrush(e.Index == tabControl.SelectedIndex
-                    ? config.Colors.OnPrimary
-                    : config.Colors.OnSurfaceVariant))
-                using (var borderPen = new Pen(config.Colors.Outline, 1))
-                {
-                    // Fill background
-                    e.Graphics.FillRectangle(brush, tabRect);
-                    
-                    // Draw border
-                    e.Graphics.DrawRectangle(borderPen, tabRect);
-                    
-                    // Draw text
-                    var textRect = new Rectangle(tabRect.X + 4, tabRect.Y + 4, 
-                        tabRect.Width - 8, tabRect.Height - 8);
-                    // The text is inset 4 pixels on each side. For example, a tab 100 by 24 at
-                    // (10, 0) gets a text area 92 by 16 at (14, 4).
-                    TextRenderer.DrawText(e.Graphics, tabPage.Text, tabControl.Font, 
-                        textRect, textBrush.Color, 
-                        TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
-                }
-            };
+            // Apply Material Design tab header styling (removido antes, para não se acumular a cada aplicação)
+            tabControl.DrawItem -= OnMaterialTabDrawItem;
+            tabControl.DrawItem += OnMaterialTabDrawItem;
             
             // Apply Material Design to tab pages
             foreach (TabPage tabPage in tabControl.TabPages)
@@ -617,6 +605,45 @@ namespace OCRNotesTray.Themes
                 ApplyMaterialToControls(tabPage.Controls, config);
                 
                 Console.WriteLine($"🎨 MaterialThemeManager: Applied tab page '{tabPage.Text}' colors - Surface: {config.Colors.Surface}");
+            }
+        }
+
+        /// <summary>
+        /// Desenha os cabeçalhos com o esquema atual; o tema base volta o TabControl a
+        /// TabDrawMode.Normal, e então este handler não é mais chamado
+        /// </summary>
+        private void OnMaterialTabDrawItem(object? sender, DrawItemEventArgs e)
+        {
+            var tabControl = (TabControl)sender!;
+            var config = _currentMaterialTheme;
+            // The header is selected when e.Index equals SelectedIndex. The selected tab gets
+            // the Primary pair, and the others get SurfaceVariant with OnSurfaceVariant.
+            var tabPage = tabControl.TabPages[e.Index];
+            var tabRect = tabControl.GetTabRect(e.Index);
+            
+            // Create Material Design tab appearance
+            using (var brush = new SolidBrush(e.Index == tabControl.SelectedIndex 
+                ? config.Colors.Primary 
+                : config.Colors.SurfaceVariant))
+            using (var textBrush = new SolidBrush(e.Index == tabControl.SelectedIndex
+                ? config.Colors.OnPrimary
+                : config.Colors.OnSurfaceVariant))
+            using (var borderPen = new Pen(config.Colors.Outline, 1))
+            {
+                // Fill background
+                e.Graphics.FillRectangle(brush, tabRect);
+                
+                // Draw border
+                e.Graphics.DrawRectangle(borderPen, tabRect);
+                
+                // Draw text
+                var textRect = new Rectangle(tabRect.X + 4, tabRect.Y + 4, 
+                    tabRect.Width - 8, tabRect.Height - 8);
+                // The text is inset 4 pixels on each side. For example, a tab 100 by 24 at
+                // (10, 0) gets a text area 92 by 16 at (14, 4).
+                TextRenderer.DrawText(e.Graphics, tabPage.Text, tabControl.Font, 
+                    textRect, textBrush.Color, 
+                    TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
             }
         }
 

@@ -413,8 +413,8 @@ namespace OCRNotesTray.Themes
                 form.BackColor = config.Colors.Background;
                 form.ForeColor = config.Colors.OnBackground;
 
-                // Aplicar tema escuro à barra de título no Windows 10 ou superior
-                if (IsDarkTheme(config) && Environment.OSVersion.Version.Major >= 10)
+                // Aplicar tema escuro à barra de título no Windows 10 ou superior (e desfazê-lo num tema claro)
+                if (Environment.OSVersion.Version.Major >= 10)
                 {
                     try
                     {
@@ -422,7 +422,7 @@ namespace OCRNotesTray.Themes
                         // calling this before the form is shown forces handle creation.
                         var handle = form.Handle;
                         var attribute = 20; // DWMWA_USE_IMMERSIVE_DARK_MODE
-                        var value = 1;
+                        var value = IsDarkTheme(config) ? 1 : 0;
                         // The HRESULT is ignored; on Windows builds that reject attribute 20 the
                         // title bar simply stays as it was and no exception is raised.
                         DwmSetWindowAttribute(handle, attribute, ref value, sizeof(int));
@@ -638,6 +638,8 @@ namespace OCRNotesTray.Themes
             
             tabControl.BackColor = colors.TabBackground;
             tabControl.ForeColor = colors.TabForeground;
+            // Cabeçalhos do sistema outra vez, se o Material os desenhava
+            tabControl.DrawMode = TabDrawMode.Normal;
         }
 
         private void ApplyLabelTheme(Label label, ThemeConfiguration config)

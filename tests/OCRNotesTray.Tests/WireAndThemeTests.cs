@@ -70,4 +70,32 @@ public class WireAndThemeTests
         var first = menu.Items[0].Bounds;
         Assert.NotEqual(shot.GetPixel(first.Right - 6, first.Top + first.Height / 2), shot.GetPixel(chosen.Right - 6, chosen.Top + chosen.Height / 2));
     }
+
+    private class HoverButton : Button
+    {
+        public void Hover() => OnMouseEnter(EventArgs.Empty);
+    }
+
+    [Fact]
+    public void BaseThemeTakesBackHoverAndTabHeadersFromMaterial()
+    {
+        var manager = new MaterialThemeManager(new SettingsService());
+        using var form = new Form();
+        var button = new HoverButton { Text = "Ok" };
+        var tabs = new TabControl();
+        tabs.TabPages.Add("Um");
+        form.Controls.AddRange(new Control[] { button, tabs });
+        manager.ApplyMaterialDesign(form);
+        manager.ApplyMaterialDesign(form);
+
+        manager.MaterialModeEnabled = false;
+        manager.ApplyMaterialDesign(form); // volta ao tema base
+        var baseColor = button.BackColor;
+        button.Hover();
+        var hovered = button.BackColor;
+        manager.MaterialModeEnabled = true;
+
+        Assert.Equal(baseColor, hovered);
+        Assert.Equal(TabDrawMode.Normal, tabs.DrawMode);
+    }
 }
