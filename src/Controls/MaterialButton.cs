@@ -400,10 +400,10 @@ public class MaterialButton : Button
     {
         if (_materialConfig == null) return;
 
-        // The ring is 2 px larger on each side, and its radius grows by 2 to stay concentric with
-        // the button shape.
-        var focusRect = new Rectangle(rect.X - 2, rect.Y - 2, rect.Width + 4, rect.Height + 4);
-        using var path = CreateRoundedRectanglePath(focusRect, cornerRadius + 2);
+        // The ring is 2 px inside each side, so it stays within the client area that is drawn, and
+        // its radius shrinks by 2 to stay concentric with the button shape.
+        var focusRect = new Rectangle(rect.X + 2, rect.Y + 2, rect.Width - 4, rect.Height - 4);
+        using var path = CreateRoundedRectanglePath(focusRect, cornerRadius - 2);
         using var pen = new Pen(_materialConfig.Colors.FocusIndicator, _materialConfig.FocusRingWidth);
         g.DrawPath(pen, path);
     }
@@ -417,7 +417,7 @@ public class MaterialButton : Button
         var textColor = GetTextColor(colors);
 
         using var brush = new SolidBrush(textColor);
-        var format = new StringFormat
+        using var format = new StringFormat
         {
             Alignment = StringAlignment.Center,
             LineAlignment = StringAlignment.Center

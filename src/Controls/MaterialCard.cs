@@ -145,8 +145,11 @@ public class MaterialCard : Panel
         if (Math.Abs(_currentElevation - targetElevation) > 0.1f)
         {
             _currentElevation += _currentElevation < targetElevation ? step : -step;
-            // The animated value stays within the range between the resting and hover elevations.
-            _currentElevation = Math.Max((float)_elevation, Math.Min((float)_hoverElevation, _currentElevation));
+            // The animated value stays within the range between the resting and hover elevations,
+            // whichever of the two is higher.
+            var lowest = Math.Min((float)_elevation, (float)_hoverElevation);
+            var highest = Math.Max((float)_elevation, (float)_hoverElevation);
+            _currentElevation = Math.Max(lowest, Math.Min(highest, _currentElevation));
             Invalidate();
         }
         else

@@ -42,10 +42,11 @@ public class ScreenCapture
         // Fallback: gerar miniatura genérica
         var bitmap = new Bitmap(width, height);
         using (var g = Graphics.FromImage(bitmap))
+        using (var font = new Font("Segoe UI Emoji", 12))
         {
             g.Clear(Color.LightGray);
             g.FillRectangle(Brushes.DarkGray, 4, 4, width - 8, height - 8);
-            g.DrawString("📸", new Font("Segoe UI Emoji", 12), Brushes.White, width/4, height/4);
+            g.DrawString("📸", font, Brushes.White, width/4, height/4);
         }
         return bitmap;
     }

@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Text.Json;
 using System.Windows.Forms;
+using OCRNotesTray.Controls;
 using OCRNotesTray.Models;
 using OCRNotesTray.Services;
 using OCRNotesTray.Themes;
@@ -97,5 +98,21 @@ public class WireAndThemeTests
 
         Assert.Equal(baseColor, hovered);
         Assert.Equal(TabDrawMode.Normal, tabs.DrawMode);
+    }
+
+    [Fact]
+    public void FocusedMaterialButtonShowsItsRing()
+    {
+        var config = new MaterialConfiguration();
+        using var form = new Form();
+        var button = new MaterialButton { Size = new Size(80, 30), ButtonStyle = MaterialButtonStyle.Outlined, MaterialConfig = config };
+        form.Controls.Add(button);
+        form.Show();
+        button.Focus();
+        Assert.True(Ui.PumpUntil(() => button.Focused, 2000));
+
+        using var bitmap = new Bitmap(80, 30);
+        button.DrawToBitmap(bitmap, new Rectangle(0, 0, 80, 30));
+        Assert.Equal(config.Colors.FocusIndicator.ToArgb(), bitmap.GetPixel(40, 2).ToArgb());
     }
 }
