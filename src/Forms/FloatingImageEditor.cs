@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -461,7 +462,14 @@ namespace OCRNotesTray.Forms
 
                 if (saveDialog.ShowDialog() == DialogResult.OK)
                 {
-                    _editableImage.Save(saveDialog.FileName);
+                    // Gravar no formato da extensão (o diálogo a acrescenta conforme o tipo escolhido)
+                    var format = Path.GetExtension(saveDialog.FileName).ToLowerInvariant() switch
+                    {
+                        ".jpg" or ".jpeg" => ImageFormat.Jpeg,
+                        ".bmp" => ImageFormat.Bmp,
+                        _ => ImageFormat.Png
+                    };
+                    _editableImage.Save(saveDialog.FileName, format);
                     NotificationService.ShowSuccess($"Imagem salva: {Path.GetFileName(saveDialog.FileName)}", 3000);
                 }
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
 using System.Windows.Forms;
 using OCRNotesTray.Models;
 
@@ -683,8 +684,14 @@ namespace OCRNotesTray.Forms
             if (saveDialog.ShowDialog() == DialogResult.OK)
             {
                 // The file name comes from the dialog, and the extension follows the filter the
-                // user picked.
-                _editableImage.Save(saveDialog.FileName);
+                // user picked; the file is written in the format of that extension.
+                var format = Path.GetExtension(saveDialog.FileName).ToLowerInvariant() switch
+                {
+                    ".jpg" or ".jpeg" => ImageFormat.Jpeg,
+                    ".bmp" => ImageFormat.Bmp,
+                    _ => ImageFormat.Png
+                };
+                _editableImage.Save(saveDialog.FileName, format);
                 MessageBox.Show($"Imagem salva:\n{saveDialog.FileName}", 
                                "Salvo", 
                                MessageBoxButtons.OK, 
