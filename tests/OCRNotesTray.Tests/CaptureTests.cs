@@ -94,4 +94,22 @@ public class CaptureHistoryAndEditorTests
         Call(editor, "OnMainKeyDown", null, new KeyEventArgs(Keys.Control | Keys.Z));
         Assert.Equal(white, Edited().GetPixel(20, 50).ToArgb());
     }
+
+    [Fact]
+    public void CtrlShortcutPressedInTheToolbarReachesTheEditorAndKeepsTheTool()
+    {
+        var capture = new OCRNotesTray.Models.ScreenCapture { Image = WhiteImage(200, 100) };
+        using var editor = new OCRNotesTray.Forms.FloatingImageEditor(capture);
+        object Field(object target, string name) => target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(target)!;
+        var toolbar = Field(editor, "_verticalToolbar");
+
+        Call(editor, "OnCanvasMouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 20, 20, 0));
+        Call(editor, "OnCanvasMouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, 20, 20, 0));
+        Call(toolbar, "OnFormKeyDown", null, new KeyEventArgs(Keys.Control | Keys.Z));
+        Assert.Equal(Color.White.ToArgb(), ((Bitmap)Field(editor, "_editableImage")).GetPixel(20, 20).ToArgb());
+
+        // Ctrl+C copia; não troca a caneta pelo círculo
+        Call(toolbar, "OnFormKeyDown", null, new KeyEventArgs(Keys.Control | Keys.C));
+        Assert.Equal(OCRNotesTray.Models.DrawingTool.Pen, Field(editor, "_currentTool"));
+    }
 }

@@ -305,8 +305,8 @@ namespace OCRNotesTray.Forms.FloatingToolbars
 
         private void OnFormKeyDown(object? sender, KeyEventArgs e)
         {
-            // Atalhos de teclado para ferramentas
-            DrawingTool? toolToSelect = e.KeyCode switch
+            // Atalhos de teclado para ferramentas (Ctrl+letra são atalhos do form principal)
+            DrawingTool? toolToSelect = e.Control ? null : e.KeyCode switch
             {
                 Keys.P => DrawingTool.Pen,
                 Keys.H => DrawingTool.Highlighter,
@@ -342,8 +342,8 @@ namespace OCRNotesTray.Forms.FloatingToolbars
                 OnThicknessChanged?.Invoke(thicknessToSelect.Value);
             }
 
-            // Repassar outras teclas para o form principal
-            OnKeyPressed?.Invoke(e.KeyCode);
+            // Repassar outras teclas, com os modificadores, para o form principal
+            OnKeyPressed?.Invoke(e.KeyData);
         }
 
         #endregion

@@ -435,8 +435,8 @@ public class VerticalDrawingToolbar : Form
 
     private void OnFormKeyDown(object? sender, KeyEventArgs e)
     {
-        // Hotkeys para ferramentas
-        var toolHotkey = e.KeyCode switch
+        // Hotkeys para ferramentas (Ctrl+letra são atalhos do editor, repassados abaixo)
+        var toolHotkey = e.Control ? null : e.KeyCode switch
         {
             Keys.P => DrawingTool.Pen,
             Keys.H => DrawingTool.Highlighter,
@@ -472,8 +472,8 @@ public class VerticalDrawingToolbar : Form
             OnThicknessChanged?.Invoke(thicknessHotkey.Value);
         }
 
-        // Every key is forwarded, including ones already handled above.
-        OnKeyPressed?.Invoke(e.KeyCode);
+        // Every key is forwarded with its modifiers, including ones already handled above.
+        OnKeyPressed?.Invoke(e.KeyData);
     }
 
     public void PositionRelativeTo(Form parentForm, int offsetX = 15)
