@@ -112,4 +112,18 @@ public class CaptureHistoryAndEditorTests
         Call(toolbar, "OnFormKeyDown", null, new KeyEventArgs(Keys.Control | Keys.C));
         Assert.Equal(OCRNotesTray.Models.DrawingTool.Pen, Field(editor, "_currentTool"));
     }
+
+    [Fact]
+    public void ThicknessChangeIsAnnouncedOnce()
+    {
+        using var vertical = new OCRNotesTray.Forms.FloatingToolbars.VerticalDrawingToolbar();
+        using var left = new OCRNotesTray.Forms.FloatingToolbars.LeftToolbarForm();
+        var seen = new List<int>();
+        vertical.OnThicknessChanged += seen.Add;
+        left.OnThicknessChanged += seen.Add;
+
+        Call(vertical, "OnFormKeyDown", null, new KeyEventArgs(Keys.D5));
+        left.SetThickness(7);
+        Assert.Equal(new[] { 5, 7 }, seen);
+    }
 }

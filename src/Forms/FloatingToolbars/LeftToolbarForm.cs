@@ -136,7 +136,7 @@ namespace OCRNotesTray.Forms.FloatingToolbars
 
         /// <summary>
         /// Also runs when SetThickness assigns Value. In that case OnThicknessChanged fires from
-        /// here as well as from SetThickness.
+        /// here and not again from SetThickness.
         /// </summary>
         private void OnThicknessSliderChanged(object? sender, EventArgs e)
         {
@@ -220,11 +220,12 @@ namespace OCRNotesTray.Forms.FloatingToolbars
         {
             _currentThickness = Math.Max(1, Math.Min(20, thickness));
             // When the value actually changes, the slider's ValueChanged handler raises
-            // OnThicknessChanged too, so subscribers are notified twice.
+            // OnThicknessChanged, so it is raised here only for an unchanged value.
+            var unchanged = _thicknessSlider.Value == _currentThickness;
             _thicknessSlider.Value = _currentThickness;
             _thicknessLabel.Text = $"{_currentThickness}px";
 
-            OnThicknessChanged?.Invoke(_currentThickness);
+            if (unchanged) OnThicknessChanged?.Invoke(_currentThickness);
             Invalidate(true);
         }
 

@@ -467,9 +467,10 @@ public class VerticalDrawingToolbar : Form
 
         if (thicknessHotkey.HasValue)
         {
+            // A new value is announced by the slider's ValueChanged; only an unchanged one is announced here.
+            var unchanged = _thicknessSlider.Value == thicknessHotkey.Value;
             SelectThickness(thicknessHotkey.Value);
-            // This can fire twice: once through the slider's ValueChanged and once here.
-            OnThicknessChanged?.Invoke(thicknessHotkey.Value);
+            if (unchanged) OnThicknessChanged?.Invoke(thicknessHotkey.Value);
         }
 
         // Every key is forwarded with its modifiers, including ones already handled above.
