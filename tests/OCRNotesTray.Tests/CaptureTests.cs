@@ -126,4 +126,13 @@ public class CaptureHistoryAndEditorTests
         left.SetThickness(7);
         Assert.Equal(new[] { 5, 7 }, seen);
     }
+
+    [Fact]
+    public void EveryToolbarButtonLiesInsideItsToolbar()
+    {
+        using var editing = new OCRNotesTray.Forms.FloatingToolbars.CombinedEditingToolbar();
+        using var processing = new OCRNotesTray.Forms.FloatingToolbars.CombinedProcessingToolbar();
+        foreach (var toolbar in new Form[] { editing, processing })
+            Assert.All(toolbar.Controls.Cast<Control>(), button => Assert.InRange(button.Right, 0, toolbar.ClientSize.Width));
+    }
 }

@@ -76,8 +76,8 @@ namespace OCRNotesTray.Forms.FloatingToolbars
             // Posição inicial - será ajustada depois
             this.StartPosition = FormStartPosition.Manual;
 
-            // Tamanho fixo
-            this.Size = new Size(420, 42);
+            // Tamanho fixo: o último botão de espessura termina em x = 427
+            this.Size = new Size(432, 42);
 
             // Configurar cores
             this.BackColor = Color.FromArgb(60, 60, 60); // Cinza escuro

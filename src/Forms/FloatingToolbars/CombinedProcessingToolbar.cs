@@ -67,10 +67,10 @@ namespace OCRNotesTray.Forms.FloatingToolbars
             TopMost = true;
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.Manual;
-            // 420 wide fits the layout below: 7 action buttons of 32 with gaps of 5, extra gaps
+            // 490 wide fits the layout below: 7 action buttons of 32 with gaps of 5, extra gaps
             // after Redo and Close, then 8 colour buttons of 24 with gaps of 2. The last colour
-            // button ends near x = 408.
-            Size = new Size(420, 42);
+            // button ends at x = 485.
+            Size = new Size(490, 42);
 
             // Visual styling
             BackColor = Color.FromArgb(60, 60, 60);
