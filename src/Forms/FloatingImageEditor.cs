@@ -874,6 +874,7 @@ namespace OCRNotesTray.Forms
         private void SaveState()
         {
             _undoStack.Push(new Bitmap(_editableImage));
+            foreach (var bitmap in _redoStack) bitmap.Dispose();
             _redoStack.Clear();
             
             // Limitar histórico

@@ -614,7 +614,9 @@ namespace OCRNotesTray.Forms
             
             // A copy is stored so later drawing on `_editableImage` does not change the snapshot.
             _undoStack.Add(new Bitmap(_editableImage));
-            // Any new edit starts a fresh branch, so redo states from before it no longer apply.
+            // Any new edit starts a fresh branch, so redo states from before it no longer apply
+            // and are disposed.
+            foreach (var bitmap in _redoStack) bitmap.Dispose();
             _redoStack.Clear();
         }
 
@@ -634,8 +636,9 @@ namespace OCRNotesTray.Forms
                 _imageGraphics?.Dispose();
                 
                 // The live bitmap is a copy of the snapshot, so stack entries are never drawn on
-                // directly.
+                // directly; the snapshot itself is disposed as it is taken off.
                 _editableImage = new Bitmap(_undoStack[_undoStack.Count - 1]);
+                _undoStack[_undoStack.Count - 1].Dispose();
                 _undoStack.RemoveAt(_undoStack.Count - 1);
                 
                 _imageGraphics = Graphics.FromImage(_editableImage);
@@ -660,8 +663,9 @@ namespace OCRNotesTray.Forms
                 _imageGraphics?.Dispose();
                 
                 // As with undo, a copy becomes the live bitmap and the redo entry itself is
-                // dropped.
+                // disposed and dropped.
                 _editableImage = new Bitmap(_redoStack[_redoStack.Count - 1]);
+                _redoStack[_redoStack.Count - 1].Dispose();
                 _redoStack.RemoveAt(_redoStack.Count - 1);
                 
                 _imageGraphics = Graphics.FromImage(_editableImage);
