@@ -199,6 +199,8 @@ namespace OCRNotesTray.Forms
             
             var toolTip = new ToolTip();
             toolTip.SetToolTip(button, tooltip);
+            // Sem container, só o editor o libera: junto com ele
+            Disposed += (_, _) => toolTip.Dispose();
             
             _toolbarPanel.Controls.Add(button);
             return button;

@@ -377,10 +377,10 @@ namespace OCRNotesTray.Forms.FloatingToolbars
         /// <summary>
         /// Cria um tooltip compacto com configurações otimizadas
         /// </summary>
-        private static ToolTip CreateCompactToolTip()
+        private ToolTip CreateCompactToolTip()
         {
             // A new instance is returned on every call, one per button.
-            return new ToolTip
+            var toolTip = new ToolTip
             {
                 AutoPopDelay = 2500,
                 InitialDelay = 600,
@@ -392,6 +392,9 @@ namespace OCRNotesTray.Forms.FloatingToolbars
                 UseAnimation = false,       // Sem animação para resposta mais rápida
                 UseFading = false           // Sem fade para parecer mais nativo
             };
+            // Sem container, só a toolbar o libera: junto com ela
+            Disposed += (_, _) => toolTip.Dispose();
+            return toolTip;
         }
 
         #endregion

@@ -370,9 +370,9 @@ namespace OCRNotesTray.Forms.FloatingToolbars
 
         #endregion
 
-        private static ToolTip CreateCompactToolTip()
+        private ToolTip CreateCompactToolTip()
         {
-            return new ToolTip
+            var toolTip = new ToolTip
             {
                 AutoPopDelay = 2500,
                 InitialDelay = 600,
@@ -384,6 +384,9 @@ namespace OCRNotesTray.Forms.FloatingToolbars
                 UseAnimation = false,
                 UseFading = false
             };
+            // Sem container, só a toolbar o libera: junto com ela
+            Disposed += (_, _) => toolTip.Dispose();
+            return toolTip;
         }
     }
 }

@@ -254,9 +254,9 @@ namespace OCRNotesTray.Forms.FloatingToolbars
         /// <summary>
         /// Every call returns a new ToolTip instance, so each control gets its own tooltip.
         /// </summary>
-        private static ToolTip CreateCompactToolTip()
+        private ToolTip CreateCompactToolTip()
         {
-            return new ToolTip
+            var toolTip = new ToolTip
             {
                 AutoPopDelay = 2500,
                 InitialDelay = 600,
@@ -268,6 +268,9 @@ namespace OCRNotesTray.Forms.FloatingToolbars
                 UseAnimation = false,
                 UseFading = false
             };
+            // Sem container, só a toolbar o libera: junto com ela
+            Disposed += (_, _) => toolTip.Dispose();
+            return toolTip;
         }
     }
 }

@@ -234,10 +234,10 @@ public class RightToolbarForm : Form
         _btnRedo.BackColor = canRedo ? Color.FromArgb(80, 80, 80) : Color.FromArgb(50, 50, 50);
     }
     
-    private static ToolTip CreateCompactToolTip()
+    private ToolTip CreateCompactToolTip()
     {
         // Each call builds a fresh ToolTip with the same short delays and dark colours.
-        return new ToolTip
+        var toolTip = new ToolTip
         {
             AutoPopDelay = 2500,   // 2.5s - duração reduzida
             InitialDelay = 600,    // 600ms - resposta mais rápida
@@ -249,5 +249,8 @@ public class RightToolbarForm : Form
             UseAnimation = false,   // Sem animação para ser mais rápido
             UseFading = false      // Sem fade para ser mais compacto
         };
+        // Sem container, só a toolbar o libera: junto com ela
+        Disposed += (_, _) => toolTip.Dispose();
+        return toolTip;
     }
 }

@@ -234,9 +234,9 @@ public class TopToolbarForm : Form
         Console.WriteLine($"🔧 TopToolbar posicionada em: ({x}, {y})");
     }
     
-    private static ToolTip CreateCompactToolTip()
+    private ToolTip CreateCompactToolTip()
     {
-        return new ToolTip
+        var toolTip = new ToolTip
         {
             AutoPopDelay = 2500,   // 2.5s - duração reduzida
             InitialDelay = 600,    // 600ms - resposta mais rápida
@@ -248,5 +248,8 @@ public class TopToolbarForm : Form
             UseAnimation = false,   // Sem animação para ser mais rápido
             UseFading = false      // Sem fade para ser mais compacto
         };
+        // Sem container, só a toolbar o libera: junto com ela
+        Disposed += (_, _) => toolTip.Dispose();
+        return toolTip;
     }
 }

@@ -211,9 +211,9 @@ public class VerticalDrawingToolbar : Form
     /// <summary>
     /// Cria ToolTip padronizado com visual compacto e consistente
     /// </summary>
-    private static ToolTip CreateCompactToolTip()
+    private ToolTip CreateCompactToolTip()
     {
-        return new ToolTip
+        var toolTip = new ToolTip
         {
             AutoPopDelay = 2500,
             InitialDelay = 600,
@@ -225,6 +225,9 @@ public class VerticalDrawingToolbar : Form
             UseAnimation = false,
             UseFading = false
         };
+        // Sem container, só a toolbar o libera: junto com ela
+        Disposed += (_, _) => toolTip.Dispose();
+        return toolTip;
     }
 
     /// <summary>
