@@ -192,8 +192,8 @@ public class TopToolbarForm : Form
     /// </summary>
     private void OnFormKeyDown(object? sender, KeyEventArgs e)
     {
-        // Atalhos de ferramentas
-        var tool = e.KeyCode switch
+        // Atalhos de ferramentas (Ctrl+letra são atalhos do form principal)
+        var tool = e.Control ? null : e.KeyCode switch
         {
             Keys.P => DrawingTool.Pen,
             Keys.H => DrawingTool.Highlighter,
@@ -212,8 +212,8 @@ public class TopToolbarForm : Form
             OnToolSelected?.Invoke(tool.Value);
         }
         
-        // Repassar evento para o form principal tratar outras teclas
-        OnKeyPressed?.Invoke(e.KeyCode);
+        // Repassar evento, com os modificadores, para o form principal tratar outras teclas
+        OnKeyPressed?.Invoke(e.KeyData);
     }
     
     /// <summary>
