@@ -114,6 +114,22 @@ public class CaptureHistoryAndEditorTests
     }
 
     [Fact]
+    public void CtrlLetterInTheOtherToolToolbarsPicksNoToolAndIsPassedOnWhole()
+    {
+        using var top = new OCRNotesTray.Forms.FloatingToolbars.TopToolbarForm();
+        using var editing = new OCRNotesTray.Forms.FloatingToolbars.CombinedEditingToolbar();
+        var seen = new List<object>();
+        top.OnToolSelected += tool => seen.Add(tool);
+        top.OnKeyPressed += key => seen.Add(key);
+        editing.OnToolSelected += tool => seen.Add(tool);
+        editing.OnKeyPressed += key => seen.Add(key);
+
+        Call(top, "OnFormKeyDown", null, new KeyEventArgs(Keys.Control | Keys.C));
+        Call(editing, "OnFormKeyDown", null, new KeyEventArgs(Keys.Control | Keys.C));
+        Assert.Equal(new object[] { Keys.Control | Keys.C, Keys.Control | Keys.C }, seen);
+    }
+
+    [Fact]
     public void ThicknessChangeIsAnnouncedOnce()
     {
         using var vertical = new OCRNotesTray.Forms.FloatingToolbars.VerticalDrawingToolbar();
