@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
 using System.Windows.Forms;
 using OCRNotesTray.Models;
 
@@ -198,6 +199,8 @@ namespace OCRNotesTray.Forms
             
             var toolTip = new ToolTip();
             toolTip.SetToolTip(button, tooltip);
+            // Sem container, só o editor o libera: junto com ele
+            Disposed += (_, _) => toolTip.Dispose();
             
             _toolbarPanel.Controls.Add(button);
             return button;
@@ -613,7 +616,9 @@ namespace OCRNotesTray.Forms
             
             // A copy is stored so later drawing on `_editableImage` does not change the snapshot.
             _undoStack.Add(new Bitmap(_editableImage));
-            // Any new edit starts a fresh branch, so redo states from before it no longer apply.
+            // Any new edit starts a fresh branch, so redo states from before it no longer apply
+            // and are disposed.
+            foreach (var bitmap in _redoStack) bitmap.Dispose();
             _redoStack.Clear();
         }
 
@@ -633,8 +638,9 @@ namespace OCRNotesTray.Forms
                 _imageGraphics?.Dispose();
                 
                 // The live bitmap is a copy of the snapshot, so stack entries are never drawn on
-                // directly.
+                // directly; the snapshot itself is disposed as it is taken off.
                 _editableImage = new Bitmap(_undoStack[_undoStack.Count - 1]);
+                _undoStack[_undoStack.Count - 1].Dispose();
                 _undoStack.RemoveAt(_undoStack.Count - 1);
                 
                 _imageGraphics = Graphics.FromImage(_editableImage);
@@ -659,8 +665,9 @@ namespace OCRNotesTray.Forms
                 _imageGraphics?.Dispose();
                 
                 // As with undo, a copy becomes the live bitmap and the redo entry itself is
-                // dropped.
+                // disposed and dropped.
                 _editableImage = new Bitmap(_redoStack[_redoStack.Count - 1]);
+                _redoStack[_redoStack.Count - 1].Dispose();
                 _redoStack.RemoveAt(_redoStack.Count - 1);
                 
                 _imageGraphics = Graphics.FromImage(_editableImage);
@@ -683,8 +690,14 @@ namespace OCRNotesTray.Forms
             if (saveDialog.ShowDialog() == DialogResult.OK)
             {
                 // The file name comes from the dialog, and the extension follows the filter the
-                // user picked.
-                _editableImage.Save(saveDialog.FileName);
+                // user picked; the file is written in the format of that extension.
+                var format = Path.GetExtension(saveDialog.FileName).ToLowerInvariant() switch
+                {
+                    ".jpg" or ".jpeg" => ImageFormat.Jpeg,
+                    ".bmp" => ImageFormat.Bmp,
+                    _ => ImageFormat.Png
+                };
+                _editableImage.Save(saveDialog.FileName, format);
                 MessageBox.Show($"Imagem salva:\n{saveDialog.FileName}", 
                                "Salvo", 
                                MessageBoxButtons.OK, 

@@ -94,4 +94,61 @@ public class CaptureHistoryAndEditorTests
         Call(editor, "OnMainKeyDown", null, new KeyEventArgs(Keys.Control | Keys.Z));
         Assert.Equal(white, Edited().GetPixel(20, 50).ToArgb());
     }
+
+    [Fact]
+    public void CtrlShortcutPressedInTheToolbarReachesTheEditorAndKeepsTheTool()
+    {
+        var capture = new OCRNotesTray.Models.ScreenCapture { Image = WhiteImage(200, 100) };
+        using var editor = new OCRNotesTray.Forms.FloatingImageEditor(capture);
+        object Field(object target, string name) => target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(target)!;
+        var toolbar = Field(editor, "_verticalToolbar");
+
+        Call(editor, "OnCanvasMouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 20, 20, 0));
+        Call(editor, "OnCanvasMouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, 20, 20, 0));
+        Call(toolbar, "OnFormKeyDown", null, new KeyEventArgs(Keys.Control | Keys.Z));
+        Assert.Equal(Color.White.ToArgb(), ((Bitmap)Field(editor, "_editableImage")).GetPixel(20, 20).ToArgb());
+
+        // Ctrl+C copia; não troca a caneta pelo círculo
+        Call(toolbar, "OnFormKeyDown", null, new KeyEventArgs(Keys.Control | Keys.C));
+        Assert.Equal(OCRNotesTray.Models.DrawingTool.Pen, Field(editor, "_currentTool"));
+    }
+
+    [Fact]
+    public void CtrlLetterInTheOtherToolToolbarsPicksNoToolAndIsPassedOnWhole()
+    {
+        using var top = new OCRNotesTray.Forms.FloatingToolbars.TopToolbarForm();
+        using var editing = new OCRNotesTray.Forms.FloatingToolbars.CombinedEditingToolbar();
+        var seen = new List<object>();
+        top.OnToolSelected += tool => seen.Add(tool);
+        top.OnKeyPressed += key => seen.Add(key);
+        editing.OnToolSelected += tool => seen.Add(tool);
+        editing.OnKeyPressed += key => seen.Add(key);
+
+        Call(top, "OnFormKeyDown", null, new KeyEventArgs(Keys.Control | Keys.C));
+        Call(editing, "OnFormKeyDown", null, new KeyEventArgs(Keys.Control | Keys.C));
+        Assert.Equal(new object[] { Keys.Control | Keys.C, Keys.Control | Keys.C }, seen);
+    }
+
+    [Fact]
+    public void ThicknessChangeIsAnnouncedOnce()
+    {
+        using var vertical = new OCRNotesTray.Forms.FloatingToolbars.VerticalDrawingToolbar();
+        using var left = new OCRNotesTray.Forms.FloatingToolbars.LeftToolbarForm();
+        var seen = new List<int>();
+        vertical.OnThicknessChanged += seen.Add;
+        left.OnThicknessChanged += seen.Add;
+
+        Call(vertical, "OnFormKeyDown", null, new KeyEventArgs(Keys.D5));
+        left.SetThickness(7);
+        Assert.Equal(new[] { 5, 7 }, seen);
+    }
+
+    [Fact]
+    public void EveryToolbarButtonLiesInsideItsToolbar()
+    {
+        using var editing = new OCRNotesTray.Forms.FloatingToolbars.CombinedEditingToolbar();
+        using var processing = new OCRNotesTray.Forms.FloatingToolbars.CombinedProcessingToolbar();
+        foreach (var toolbar in new Form[] { editing, processing })
+            Assert.All(toolbar.Controls.Cast<Control>(), button => Assert.InRange(button.Right, 0, toolbar.ClientSize.Width));
+    }
 }

@@ -76,8 +76,8 @@ namespace OCRNotesTray.Forms.FloatingToolbars
             // Posição inicial - será ajustada depois
             this.StartPosition = FormStartPosition.Manual;
 
-            // Tamanho fixo
-            this.Size = new Size(420, 42);
+            // Tamanho fixo: o último botão de espessura termina em x = 427
+            this.Size = new Size(432, 42);
 
             // Configurar cores
             this.BackColor = Color.FromArgb(60, 60, 60); // Cinza escuro
@@ -305,8 +305,8 @@ namespace OCRNotesTray.Forms.FloatingToolbars
 
         private void OnFormKeyDown(object? sender, KeyEventArgs e)
         {
-            // Atalhos de teclado para ferramentas
-            DrawingTool? toolToSelect = e.KeyCode switch
+            // Atalhos de teclado para ferramentas (Ctrl+letra são atalhos do form principal)
+            DrawingTool? toolToSelect = e.Control ? null : e.KeyCode switch
             {
                 Keys.P => DrawingTool.Pen,
                 Keys.H => DrawingTool.Highlighter,
@@ -342,8 +342,8 @@ namespace OCRNotesTray.Forms.FloatingToolbars
                 OnThicknessChanged?.Invoke(thicknessToSelect.Value);
             }
 
-            // Repassar outras teclas para o form principal
-            OnKeyPressed?.Invoke(e.KeyCode);
+            // Repassar outras teclas, com os modificadores, para o form principal
+            OnKeyPressed?.Invoke(e.KeyData);
         }
 
         #endregion
@@ -377,10 +377,10 @@ namespace OCRNotesTray.Forms.FloatingToolbars
         /// <summary>
         /// Cria um tooltip compacto com configurações otimizadas
         /// </summary>
-        private static ToolTip CreateCompactToolTip()
+        private ToolTip CreateCompactToolTip()
         {
             // A new instance is returned on every call, one per button.
-            return new ToolTip
+            var toolTip = new ToolTip
             {
                 AutoPopDelay = 2500,
                 InitialDelay = 600,
@@ -392,6 +392,9 @@ namespace OCRNotesTray.Forms.FloatingToolbars
                 UseAnimation = false,       // Sem animação para resposta mais rápida
                 UseFading = false           // Sem fade para parecer mais nativo
             };
+            // Sem container, só a toolbar o libera: junto com ela
+            Disposed += (_, _) => toolTip.Dispose();
+            return toolTip;
         }
 
         #endregion

@@ -67,10 +67,10 @@ namespace OCRNotesTray.Forms.FloatingToolbars
             TopMost = true;
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.Manual;
-            // 420 wide fits the layout below: 7 action buttons of 32 with gaps of 5, extra gaps
+            // 490 wide fits the layout below: 7 action buttons of 32 with gaps of 5, extra gaps
             // after Redo and Close, then 8 colour buttons of 24 with gaps of 2. The last colour
-            // button ends near x = 408.
-            Size = new Size(420, 42);
+            // button ends at x = 485.
+            Size = new Size(490, 42);
 
             // Visual styling
             BackColor = Color.FromArgb(60, 60, 60);
@@ -370,9 +370,9 @@ namespace OCRNotesTray.Forms.FloatingToolbars
 
         #endregion
 
-        private static ToolTip CreateCompactToolTip()
+        private ToolTip CreateCompactToolTip()
         {
-            return new ToolTip
+            var toolTip = new ToolTip
             {
                 AutoPopDelay = 2500,
                 InitialDelay = 600,
@@ -384,6 +384,9 @@ namespace OCRNotesTray.Forms.FloatingToolbars
                 UseAnimation = false,
                 UseFading = false
             };
+            // Sem container, só a toolbar o libera: junto com ela
+            Disposed += (_, _) => toolTip.Dispose();
+            return toolTip;
         }
     }
 }

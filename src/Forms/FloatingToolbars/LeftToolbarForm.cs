@@ -136,7 +136,7 @@ namespace OCRNotesTray.Forms.FloatingToolbars
 
         /// <summary>
         /// Also runs when SetThickness assigns Value. In that case OnThicknessChanged fires from
-        /// here as well as from SetThickness.
+        /// here and not again from SetThickness.
         /// </summary>
         private void OnThicknessSliderChanged(object? sender, EventArgs e)
         {
@@ -220,11 +220,12 @@ namespace OCRNotesTray.Forms.FloatingToolbars
         {
             _currentThickness = Math.Max(1, Math.Min(20, thickness));
             // When the value actually changes, the slider's ValueChanged handler raises
-            // OnThicknessChanged too, so subscribers are notified twice.
+            // OnThicknessChanged, so it is raised here only for an unchanged value.
+            var unchanged = _thicknessSlider.Value == _currentThickness;
             _thicknessSlider.Value = _currentThickness;
             _thicknessLabel.Text = $"{_currentThickness}px";
 
-            OnThicknessChanged?.Invoke(_currentThickness);
+            if (unchanged) OnThicknessChanged?.Invoke(_currentThickness);
             Invalidate(true);
         }
 
@@ -253,9 +254,9 @@ namespace OCRNotesTray.Forms.FloatingToolbars
         /// <summary>
         /// Every call returns a new ToolTip instance, so each control gets its own tooltip.
         /// </summary>
-        private static ToolTip CreateCompactToolTip()
+        private ToolTip CreateCompactToolTip()
         {
-            return new ToolTip
+            var toolTip = new ToolTip
             {
                 AutoPopDelay = 2500,
                 InitialDelay = 600,
@@ -267,6 +268,9 @@ namespace OCRNotesTray.Forms.FloatingToolbars
                 UseAnimation = false,
                 UseFading = false
             };
+            // Sem container, só a toolbar o libera: junto com ela
+            Disposed += (_, _) => toolTip.Dispose();
+            return toolTip;
         }
     }
 }

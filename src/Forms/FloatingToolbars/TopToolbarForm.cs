@@ -192,8 +192,8 @@ public class TopToolbarForm : Form
     /// </summary>
     private void OnFormKeyDown(object? sender, KeyEventArgs e)
     {
-        // Atalhos de ferramentas
-        var tool = e.KeyCode switch
+        // Atalhos de ferramentas (Ctrl+letra são atalhos do form principal)
+        var tool = e.Control ? null : e.KeyCode switch
         {
             Keys.P => DrawingTool.Pen,
             Keys.H => DrawingTool.Highlighter,
@@ -212,8 +212,8 @@ public class TopToolbarForm : Form
             OnToolSelected?.Invoke(tool.Value);
         }
         
-        // Repassar evento para o form principal tratar outras teclas
-        OnKeyPressed?.Invoke(e.KeyCode);
+        // Repassar evento, com os modificadores, para o form principal tratar outras teclas
+        OnKeyPressed?.Invoke(e.KeyData);
     }
     
     /// <summary>
@@ -234,9 +234,9 @@ public class TopToolbarForm : Form
         Console.WriteLine($"🔧 TopToolbar posicionada em: ({x}, {y})");
     }
     
-    private static ToolTip CreateCompactToolTip()
+    private ToolTip CreateCompactToolTip()
     {
-        return new ToolTip
+        var toolTip = new ToolTip
         {
             AutoPopDelay = 2500,   // 2.5s - duração reduzida
             InitialDelay = 600,    // 600ms - resposta mais rápida
@@ -248,5 +248,8 @@ public class TopToolbarForm : Form
             UseAnimation = false,   // Sem animação para ser mais rápido
             UseFading = false      // Sem fade para ser mais compacto
         };
+        // Sem container, só a toolbar o libera: junto com ela
+        Disposed += (_, _) => toolTip.Dispose();
+        return toolTip;
     }
 }

@@ -211,9 +211,9 @@ public class VerticalDrawingToolbar : Form
     /// <summary>
     /// Cria ToolTip padronizado com visual compacto e consistente
     /// </summary>
-    private static ToolTip CreateCompactToolTip()
+    private ToolTip CreateCompactToolTip()
     {
-        return new ToolTip
+        var toolTip = new ToolTip
         {
             AutoPopDelay = 2500,
             InitialDelay = 600,
@@ -225,6 +225,9 @@ public class VerticalDrawingToolbar : Form
             UseAnimation = false,
             UseFading = false
         };
+        // Sem container, só a toolbar o libera: junto com ela
+        Disposed += (_, _) => toolTip.Dispose();
+        return toolTip;
     }
 
     /// <summary>
@@ -435,8 +438,8 @@ public class VerticalDrawingToolbar : Form
 
     private void OnFormKeyDown(object? sender, KeyEventArgs e)
     {
-        // Hotkeys para ferramentas
-        var toolHotkey = e.KeyCode switch
+        // Hotkeys para ferramentas (Ctrl+letra são atalhos do editor, repassados abaixo)
+        var toolHotkey = e.Control ? null : e.KeyCode switch
         {
             Keys.P => DrawingTool.Pen,
             Keys.H => DrawingTool.Highlighter,
@@ -467,13 +470,14 @@ public class VerticalDrawingToolbar : Form
 
         if (thicknessHotkey.HasValue)
         {
+            // A new value is announced by the slider's ValueChanged; only an unchanged one is announced here.
+            var unchanged = _thicknessSlider.Value == thicknessHotkey.Value;
             SelectThickness(thicknessHotkey.Value);
-            // This can fire twice: once through the slider's ValueChanged and once here.
-            OnThicknessChanged?.Invoke(thicknessHotkey.Value);
+            if (unchanged) OnThicknessChanged?.Invoke(thicknessHotkey.Value);
         }
 
-        // Every key is forwarded, including ones already handled above.
-        OnKeyPressed?.Invoke(e.KeyCode);
+        // Every key is forwarded with its modifiers, including ones already handled above.
+        OnKeyPressed?.Invoke(e.KeyData);
     }
 
     public void PositionRelativeTo(Form parentForm, int offsetX = 15)
