@@ -38,10 +38,10 @@ public class ClipboardController : IDisposable
     // Propriedades
     public bool IsMonitoringEnabled => _isMonitoringEnabled;
     /// <summary>
-    /// Returns a read-only wrapper over the live list, not a copy, so enumerating it while another
-    /// thread inserts can throw; it is read without taking the lock.
+    /// Returns a read-only copy taken under the lock, so enumerating it while another thread
+    /// inserts is safe; it does not follow later changes.
     /// </summary>
-    public IReadOnlyList<ClipboardItem> History => _history.AsReadOnly();
+    public IReadOnlyList<ClipboardItem> History { get { lock (_history) return _history.ToList().AsReadOnly(); } }
 
     /// <summary>
     /// Newest item is kept at index 0; every mutation takes a lock on this list because the

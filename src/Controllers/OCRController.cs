@@ -50,8 +50,7 @@ public class OCRController : IDisposable
     {
         _ocrService.OnTextExtracted += HandleTextExtracted;
         _ocrService.OnError += HandleOCRError;
-        // Subscribed but never unsubscribed in Dispose, so the clipboard controller keeps a
-        // reference to this instance.
+        // Unsubscribed in Dispose, so the shared clipboard controller does not keep this instance.
         _clipboardController.OnClipboardChanged += HandleClipboardChanged;
     }
 
@@ -192,7 +191,8 @@ public class OCRController : IDisposable
         catch (Exception ex)
         {
             Console.WriteLine($"❌ OCRController: Erro ao processar texto extraído: {ex.Message}");
-            OnOCRError?.Invoke("Erro ao processar texto OCR", ex);
+            // O chamador informa o erro e devolve false, em vez de dar o OCR como concluído
+            throw;
         }
     }
 
@@ -277,6 +277,7 @@ public class OCRController : IDisposable
         // Guarded so repeated Dispose calls release the OCR service only once.
         if (!_disposed)
         {
+            _clipboardController.OnClipboardChanged -= HandleClipboardChanged;
             _ocrService?.Dispose();
             _disposed = true;
             Console.WriteLine("🧹 OCRController: Recursos liberados");

@@ -24,6 +24,41 @@ public class ClipboardHistoryTests
         Assert.DoesNotContain(database.GetClipboardHistoryAsync(500).Result, e => e.Content == "remover depois");
     }
 
+    [Fact]
+    public void HistoryCanBeReadWhileAnotherThreadReordersIt()
+    {
+        using var clipboard = new ClipboardController();
+        Ui.PumpUntil(() => false, 1500); // o histórico do banco termina de carregar
+        clipboard.AddToHistory("primeiro", "Windows");
+        clipboard.AddToHistory("segundo", "Windows");
+        var items = clipboard.History.Take(2).ToList();
+
+        var reorder = Task.Run(() => { for (var i = 0; i < 2000; i++) clipboard.MoveItemToTop(items[i % 2]); });
+        while (!reorder.IsCompleted)
+            Assert.All(clipboard.History, item => Assert.NotNull(item.Content));
+        reorder.Wait();
+        Ui.PumpUntil(() => false, 500); // gravado no banco
+    }
+
+    [Fact]
+    public void ADisposedOCRControllerNoLongerReadsCopiedImages()
+    {
+        var settings = new SettingsService();
+        settings.Settings.EnableAutoOCR = true;
+        using var clipboard = new ClipboardController();
+        Ui.PumpUntil(() => false, 1500); // o histórico do banco termina de carregar
+        var seen = new List<string>();
+        var ocr = new OCRController(settings, clipboard);
+        ocr.OnOCRStatusChanged += seen.Add;
+        ocr.OnOCRError += (message, ex) => seen.Add(message);
+        ocr.Dispose();
+
+        clipboard.StartMonitoring();
+        System.Windows.Forms.Clipboard.SetImage(new System.Drawing.Bitmap(40, 20));
+        Ui.PumpUntil(() => seen.Count > 0, 3000);
+        Assert.Empty(seen);
+    }
+
     [Theory]
     [InlineData(true, 1)]
     [InlineData(false, 0)]
