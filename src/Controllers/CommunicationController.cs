@@ -62,8 +62,9 @@ public class CommunicationController : IDisposable
                 InitializeSocketServer();
             }
             
-            // Start is called on each invocation even if the server already exists.
-            _socketServer.Start();
+            // Start is called on each invocation even if the server already exists. It listens on
+            // the requested port on every interface, the requested address and loopback among them.
+            _socketServer.Start(port);
             Console.WriteLine($"🚀 Servidor iniciado em {ipAddress}:{port}");
             return true;
         }

@@ -20,14 +20,14 @@ public class SocketServer : IDisposable
     public event Action? DeviceDisconnected;
     public event Action<string>? MessageReceived;
 
-    public void Start()
+    public void Start(int port = DEFAULT_PORT)
     {
         if (_isRunning) return;
 
         try
         {
             _cancellationTokenSource = new CancellationTokenSource();
-            _listener = new TcpListener(IPAddress.Any, DEFAULT_PORT);
+            _listener = new TcpListener(IPAddress.Any, port);
             _listener.Start();
             _isRunning = true;
 
@@ -60,7 +60,7 @@ public class SocketServer : IDisposable
         {
             try
             {
-                Console.WriteLine($"👂 Aguardando nova conexão na porta {DEFAULT_PORT}...");
+                Console.WriteLine($"👂 Aguardando nova conexão na porta {((IPEndPoint)_listener!.LocalEndpoint).Port}...");
                 
                 var client = await _listener!.AcceptTcpClientAsync();
                 Console.WriteLine($"🔗 Nova conexão recebida de {client.Client.RemoteEndPoint}");

@@ -40,6 +40,16 @@ public class PhoneLinkTests
         app.StopServer();
     }
 
+    [Fact]
+    public void ServerListensOnTheRequestedPort()
+    {
+        using var link = new CommunicationController();
+        Assert.True(link.StartServerAsync("127.0.0.1", 8895).Result);
+        using var tcp = new System.Net.Sockets.TcpClient();
+        tcp.Connect(System.Net.IPAddress.Loopback, 8895);
+        link.StopServer();
+    }
+
     private static Message Frame(PhoneClient phone)
     {
         var frame = phone.Receive();
