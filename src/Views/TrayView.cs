@@ -27,6 +27,7 @@ namespace OCRNotesTray.Views
         private ToolStripMenuItem? _syncMenuItem;
         private readonly Thread _uiThread = Thread.CurrentThread;
         private SynchronizationContext? _uiContext;
+        private int _trayClickCount; // Cliques no ícone; o duplo clique anula a captura do seu primeiro clique
 
         public TrayView(ApplicationController applicationController)
         {
@@ -349,6 +350,7 @@ namespace OCRNotesTray.Views
             _trayIcon.MouseClick += OnTrayIconClick;
 
             // Duplo clique inicia a conexão de dispositivo
+            _trayIcon.MouseDoubleClick += (s, e) => _trayClickCount++;
             _trayIcon.MouseDoubleClick += OnConnectDevice;
         }
 
@@ -636,12 +638,15 @@ namespace OCRNotesTray.Views
         /// <summary>
         /// Event handler para clique esquerdo no tray icon (PopupMenu)
         /// </summary>
-        private void OnTrayIconClick(object? sender, MouseEventArgs e)
+        private async void OnTrayIconClick(object? sender, MouseEventArgs e)
         {
-            // Botão esquerdo inicia captura de tela
+            // Botão esquerdo inicia captura de tela, se nenhum outro clique vier no tempo do duplo clique
             if (e.Button == MouseButtons.Left)
             {
-                OnStartScreenCapture();
+                var click = ++_trayClickCount;
+                await Task.Delay(SystemInformation.DoubleClickTime);
+                if (click == _trayClickCount)
+                    OnStartScreenCapture();
             }
             // Botão direito não faz nada, deixa o menu aparecer automaticamente
         }
@@ -1260,18 +1265,20 @@ namespace OCRNotesTray.Views
                 ShowBalloonTip("Escaneamento", "Procurando dispositivos disponíveis...", ToolTipIcon.Info);
 
                 // Atualizar botão para mostrar que está escaneando
-                var panel = parentForm.Controls.OfType<FlowLayoutPanel>().FirstOrDefault();
-                // The scan button is found by the text "Escanear"; with a localized label that
-                // lacks this word the button is not found and keeps its state during the scan.
-                var scanButton = panel?.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Contains("Escanear"));
+                // O painel de botões fica dentro da tabela do formulário
+                var panel = parentForm.Controls.OfType<TableLayoutPanel>().FirstOrDefault()?.Controls.OfType<FlowLayoutPanel>().FirstOrDefault();
+                // The scan button is found by its localized label, the one it got when the dialog was
+                // built or after an earlier scan.
+                var scanButton = panel?.Controls.OfType<Button>().FirstOrDefault(b => b.Text == _applicationController.Localization.GetString("known_devices.scan") || b.Text == _applicationController.Localization.GetString("known_devices.scan_again"));
                 if (scanButton != null)
                 {
                     scanButton.Enabled = false;
                     scanButton.Text = _applicationController.Localization.GetString("known_devices.scanning");
                 }
 
-                // Executar escaneamento assíncrono
-                Task.Run(async () =>
+                // Executar escaneamento assíncrono no thread do formulário: as esperas não o travam, e a
+                // lista e o botão só são alterados nele
+                parentForm.BeginInvoke(new Func<Task>(async () =>
                 {
                     try
                     {
@@ -1336,7 +1343,7 @@ namespace OCRNotesTray.Views
                             scanButton.Text = _applicationController.Localization.GetString("known_devices.scan_again");
                         }
                     }
-                });
+                }));
             }
             catch (Exception ex)
             {

@@ -1,5 +1,8 @@
 using System.Text.Json;
+using System.Windows.Forms;
 using Clipboard = System.Windows.Forms.Clipboard;
+using Message = OCRNotesTray.Models.Message;
+using Timer = System.Windows.Forms.Timer;
 using OCRNotesTray.Controllers;
 using OCRNotesTray.Models;
 using Xunit;
@@ -48,6 +51,31 @@ public class PhoneLinkTests
         using var tcp = new System.Net.Sockets.TcpClient();
         tcp.Connect(System.Net.IPAddress.Loopback, 8895);
         link.StopServer();
+    }
+
+    [Fact]
+    public void ScanInKnownDevicesShowsItOnTheScanButton()
+    {
+        using var app = new ApplicationController();
+        Ui.PumpUntil(() => false, 1500); // o histórico do banco termina de carregar
+        using var tray = new OCRNotesTray.Views.TrayView(app);
+        static IEnumerable<Control> Within(Control c) => c.Controls.Cast<Control>().SelectMany(x => Within(x).Prepend(x));
+        string? shown = null;
+        var timer = new Timer { Interval = 300 };
+        timer.Tick += (s, e) =>
+        {
+            // O diálogo é modal: o usuário aperta o botão de procurar e o lê
+            timer.Stop();
+            var dialog = Application.OpenForms.Cast<Form>().Last();
+            var scan = Within(dialog).OfType<Button>().First(b => b.Text == app.Localization.GetString("known_devices.scan"));
+            scan.PerformClick();
+            shown = scan.Text;
+            dialog.Close();
+        };
+        timer.Start();
+        tray.GetType().GetMethod("OnShowKnownDevices", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.Invoke(tray, new object?[] { null, EventArgs.Empty });
+
+        Assert.Equal(app.Localization.GetString("known_devices.scanning"), shown);
     }
 
     private static Message Frame(PhoneClient phone)
