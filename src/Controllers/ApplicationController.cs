@@ -690,7 +690,7 @@ namespace OCRNotesTray.Controllers
             try
             {
                 // Salvar temporariamente em arquivo
-                var tempPath = System.IO.Path.GetTempFileName() + ".png";
+                var tempPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
                 capture.Image.Save(tempPath);
                 
                 try

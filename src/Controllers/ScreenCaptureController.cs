@@ -219,8 +219,8 @@ namespace OCRNotesTray.Controllers
                 // Verificar configuração para decidir se deve adicionar automaticamente ao histórico
                 if (_settingsService.Settings.AddCaptureOnScreenshot)
                 {
-                    // Fire-and-forget: AddToHistory catches its own errors, so a failed save is
-                    // only logged and never reaches OnCaptureError.
+                    // Fire-and-forget: AddToHistory catches its own errors and reports a failed
+                    // save through OnCaptureError.
                     _ = Task.Run(async () =>
                     {
                         await AddToHistory(capture);
@@ -263,9 +263,9 @@ namespace OCRNotesTray.Controllers
             }
             catch (Exception ex)
             {
-                // Errors here are swallowed, so callers cannot tell whether the capture ever
-                // reached the history.
+                // Reported through OnCaptureError, so a capture missing from the history is shown.
                 Console.WriteLine($"❌ Erro ao adicionar captura ao histórico: {ex.Message}");
+                OnCaptureError?.Invoke(ex.Message);
             }
         }
 
@@ -437,9 +437,8 @@ namespace OCRNotesTray.Controllers
         private async Task<string> ExtractTextFromCaptureAsync(ScreenCapture capture)
         {
             // Salvar imagem temporariamente para OCR
-            var tempPath = Path.GetTempFileName() + ".png";
-            // GetTempFileName already creates an empty file without the ".png" suffix; only the
-            // suffixed file is deleted in finally.
+            var tempPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+            // Only a name is chosen here; the image saved below is the one file, deleted in finally.
             try
             {
                 // Saved to disk because the OCR service is given a file path rather than an image.

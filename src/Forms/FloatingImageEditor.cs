@@ -539,7 +539,7 @@ namespace OCRNotesTray.Forms
                 Console.WriteLine("🔍 Iniciando OCR da imagem editada...");
                 
                 // Criar arquivo temporário da imagem editada
-                var tempPath = Path.GetTempFileName() + ".png";
+                var tempPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
                 _editableImage.Save(tempPath);
                 
                 // Executar OCR usando Tesseract

@@ -71,6 +71,21 @@ public class CaptureHistoryAndEditorTests
         Assert.Equal(new Rectangle(5, 6, 64, 32), loaded.CaptureArea);
     }
 
+    [Fact]
+    public async Task OCROnACaptureLeavesNoFileInTheTempFolder()
+    {
+        Ui.InstallLanguage("eng");
+        var capture = new OCRNotesTray.Models.ScreenCapture { Image = Image.FromFile(Ui.TextImage("TEMP", "temp.png")) };
+        using var app = new OCRNotesTray.Controllers.ApplicationController();
+        Ui.PumpUntil(() => false, 1500); // o histórico do banco termina de carregar
+        string[] Empty() => Directory.GetFiles(Path.GetTempPath(), "tmp*.tmp").Where(f => new FileInfo(f).Length == 0).ToArray();
+        var before = Empty();
+
+        Assert.True(await app.PerformOCROnScreenCapture(capture));
+        Assert.Empty(Empty().Except(before));
+        Ui.PumpUntil(() => false, 500); // gravado no banco
+    }
+
     private static object? Call(object target, string method, params object?[] args) =>
         target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.Invoke(target, args);
 
