@@ -51,13 +51,11 @@ namespace OCRNotesTray.Database
         }
 
         /// <summary>
-        /// Returns the text of the hidden key file if it can be read. Otherwise it derives a key
-        /// from the machine name, user name and OS version. The same inputs always give the same
-        /// key.
+        /// Returns the text of the hidden key file if it can be read. Otherwise it makes a new
+        /// random key and saves it there.
         /// </summary>
         private static string GenerateOrGetEncryptionKey()
         {
-            // Gerar chave baseada no machine ID para consistência
             var appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             var keyDirectory = Path.Combine(appDataPath, "OCRNotesTray");
             Directory.CreateDirectory(keyDirectory);
@@ -76,17 +74,17 @@ namespace OCRNotesTray.Database
                 }
             }
 
-            // Gerar nova chave baseada em informações do sistema
-            var machineInfo = Environment.MachineName + Environment.UserName + Environment.OSVersion.ToString();
-            using var sha256 = System.Security.Cryptography.SHA256.Create();
-            var hash = sha256.ComputeHash(System.Text.Encoding.UTF8.GetBytes(machineInfo));
-            // SHA-256 gives 32 bytes, which Base64 turns into a 44-character string.
-            var key = Convert.ToBase64String(hash);
+            // Gerar nova chave aleatória: dados públicos da máquina dariam uma chave que qualquer um calcula
+            var randomBytes = new byte[32];
+            using (var rng = System.Security.Cryptography.RandomNumberGenerator.Create())
+                rng.GetBytes(randomBytes);
+            // 32 random bytes, which Base64 turns into a 44-character string.
+            var key = Convert.ToBase64String(randomBytes);
             
             try
             {
-                // If this write fails, the key is still returned. The next run will derive the
-                // same value again unless the machine name, user or OS version changed.
+                // If this write fails, the key is still returned, and the next run makes another
+                // one.
                 File.WriteAllText(keyFile, key);
                 File.SetAttributes(keyFile, FileAttributes.Hidden);
             }
@@ -139,15 +137,16 @@ namespace OCRNotesTray.Database
                 .HasIndex(e => e.DeviceId)
                 .HasName("IX_ConnectionLogs_DeviceId");
 
-            // Seed inicial de configurações padrão
+            // Seed inicial de configurações padrão, com data fixa para o modelo ser o mesmo a cada build
+            var seedDate = new DateTime(2024, 1, 1);
             modelBuilder.Entity<AppSettings>().HasData(
-                new AppSettings { Id = 1, Key = "ClipboardHistorySize", Value = "50", Description = "Número máximo de entradas no histórico do clipboard" },
-                new AppSettings { Id = 2, Key = "AutoClipboardSync", Value = "true", Description = "Ativar sincronização automática do clipboard" },
-                new AppSettings { Id = 3, Key = "NotificationsEnabled", Value = "true", Description = "Exibir notificações de eventos" },
-                new AppSettings { Id = 4, Key = "AutoStartWithWindows", Value = "false", Description = "Iniciar automaticamente com o Windows" },
-                new AppSettings { Id = 5, Key = "DefaultServerPort", Value = "8889", Description = "Porta padrão do servidor TCP" },
-                new AppSettings { Id = 6, Key = "ConnectionTimeout", Value = "30", Description = "Timeout de conexão em segundos" },
-                new AppSettings { Id = 7, Key = "LogLevel", Value = "Info", Description = "Nível de log (Debug, Info, Warning, Error)" }
+                new AppSettings { Id = 1, Key = "ClipboardHistorySize", Value = "50", LastModified = seedDate, Description = "Número máximo de entradas no histórico do clipboard" },
+                new AppSettings { Id = 2, Key = "AutoClipboardSync", Value = "true", LastModified = seedDate, Description = "Ativar sincronização automática do clipboard" },
+                new AppSettings { Id = 3, Key = "NotificationsEnabled", Value = "true", LastModified = seedDate, Description = "Exibir notificações de eventos" },
+                new AppSettings { Id = 4, Key = "AutoStartWithWindows", Value = "false", LastModified = seedDate, Description = "Iniciar automaticamente com o Windows" },
+                new AppSettings { Id = 5, Key = "DefaultServerPort", Value = "8889", LastModified = seedDate, Description = "Porta padrão do servidor TCP" },
+                new AppSettings { Id = 6, Key = "ConnectionTimeout", Value = "30", LastModified = seedDate, Description = "Timeout de conexão em segundos" },
+                new AppSettings { Id = 7, Key = "LogLevel", Value = "Info", LastModified = seedDate, Description = "Nível de log (Debug, Info, Warning, Error)" }
             );
         }
     }

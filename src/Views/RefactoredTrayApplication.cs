@@ -48,7 +48,7 @@ public class RefactoredTrayApplication : IDisposable
             // A fresh service is created for each call and disposed here, not shared with the
             // controller.
             var ocrLanguageService = new OCRNotesTray.Services.OCRLanguageService();
-            var languageManagerForm = new OCRNotesTray.Forms.OCRLanguageManagerForm(
+            using var languageManagerForm = new OCRNotesTray.Forms.OCRLanguageManagerForm(
                 ocrLanguageService, _applicationController.ThemeManager, _applicationController.Localization);
 
             // Mostrar mensagem explicando a situação
