@@ -42,6 +42,10 @@ namespace OCRNotesTray.Forms
             this.ShowInTaskbar = false;
             this.Size = new Size(360, 80);
             this.BackColor = Color.FromArgb(240, 240, 240);
+            // Atalhos de letra chegam ao form mesmo com um botão em foco
+            this.KeyPreview = true;
+            // Margem de 1 px: a borda desenhada no form fica visível em volta do painel
+            this.Padding = new Padding(1);
             
             // Panel principal
             _toolbarPanel = new Panel
@@ -171,8 +175,8 @@ namespace OCRNotesTray.Forms
             // OnCancelRequested after an action button already closed the toolbar.
             this.FormClosed += (s, e) => autoCloseTimer.Stop();
             
-            // Parar timer quando mouse passa sobre
-            this.MouseMove += (s, e) => autoCloseTimer.Stop();
+            // Parar timer quando mouse passa sobre (o painel cobre o form)
+            _toolbarPanel.MouseMove += (s, e) => autoCloseTimer.Stop();
             // Only direct children of the panel get the MouseEnter hook; once the pointer touches
             // any of them, the toolbar stays open until an action or Escape.
             foreach (Control control in _toolbarPanel.Controls)
@@ -182,8 +186,8 @@ namespace OCRNotesTray.Forms
         }
         
         /// <summary>
-        /// KeyDown reaches the form itself only when it holds focus rather than a button; letters
-        /// act with no modifier check, so Ctrl+C also copies.
+        /// KeyPreview makes KeyDown reach the form whichever button holds focus; letters act
+        /// with no modifier check, so Ctrl+C also copies.
         /// </summary>
         private void OnKeyDown(object sender, KeyEventArgs e)
         {

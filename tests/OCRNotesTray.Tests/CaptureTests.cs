@@ -95,3 +95,25 @@ public class CaptureHistoryAndEditorTests
         Assert.Equal(white, Edited().GetPixel(20, 50).ToArgb());
     }
 }
+
+public class CaptureToolbarTests
+{
+    [Fact]
+    public void ToolbarShowsItsBorderAndTakesLetterKeysWhileAButtonHasFocus()
+    {
+        var capture = new OCRNotesTray.Models.ScreenCapture { Image = new Bitmap(100, 60), CaptureArea = new Rectangle(200, 200, 100, 60) };
+        var copied = false;
+        using var toolbar = new CaptureToolbarForm(capture);
+        toolbar.OnCopyRequested += c => copied = true;
+        toolbar.Show();
+        Ui.PumpUntil(() => false, 500);
+
+        var edge = (Bitmap)new ScreenCaptureService().CaptureArea(new Rectangle(toolbar.Left, toolbar.Top + 40, 1, 1)).Image!;
+        Assert.Equal(Color.FromArgb(80, 80, 80).ToArgb(), edge.GetPixel(0, 0).ToArgb());
+
+        // Sem gerenciador de janelas o teclado do X vai para a janela sob o ponteiro
+        System.Diagnostics.Process.Start("xdotool", $"mousemove {toolbar.Left + 20} {toolbar.Top + 45}")!.WaitForExit();
+        Ui.Press("c"); // o botão Copiar tem o foco
+        Assert.True(Ui.PumpUntil(() => copied));
+    }
+}
