@@ -222,7 +222,7 @@ namespace OCRNotesTray.Forms
                 
                 // Matrix row 4 adds a translation, so each colour channel is lowered by 0.3 of
                 // full range (about 77 of 255) and clamped at zero; alpha is left unchanged.
-                var imageAttributes = new System.Drawing.Imaging.ImageAttributes();
+                using var imageAttributes = new System.Drawing.Imaging.ImageAttributes();
                 imageAttributes.SetColorMatrix(colorMatrix);
                 
                 // Redesenhar com overlay escuro
@@ -255,9 +255,9 @@ namespace OCRNotesTray.Forms
                 using var borderPen = new Pen(Color.FromArgb(0, 120, 215), 3);
                 using var innerPen = new Pen(Color.White, 1);
                 
-                // Borda interna branca
-                graphics.DrawRectangle(innerPen, _selectionRectangle.X + 1, _selectionRectangle.Y + 1, 
-                    _selectionRectangle.Width, _selectionRectangle.Height);
+                // Borda interna branca, 2 px para dentro: a azul de 3 px cobre 1 px de cada lado da sua linha
+                graphics.DrawRectangle(innerPen, _selectionRectangle.X + 2, _selectionRectangle.Y + 2, 
+                    _selectionRectangle.Width - 4, _selectionRectangle.Height - 4);
                 
                 // Borda externa azul
                 graphics.DrawRectangle(borderPen, _selectionRectangle);
@@ -476,9 +476,18 @@ namespace OCRNotesTray.Forms
             });
             
             // Aguardar no máximo 5 segundos
-            if (!task.Wait(5000))
+            try
             {
-                throw new TimeoutException("Captura de tela excedeu timeout de 5 segundos");
+                if (!task.Wait(5000))
+                {
+                    throw new TimeoutException("Captura de tela excedeu timeout de 5 segundos");
+                }
+            }
+            catch
+            {
+                // Sem captura o bitmap não sai daqui: descartá-lo quando a cópia terminar de escrever nele
+                task.ContinueWith(t => bitmap.Dispose());
+                throw;
             }
             
             return bitmap;

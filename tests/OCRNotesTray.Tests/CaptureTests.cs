@@ -72,7 +72,7 @@ public class CaptureHistoryAndEditorTests
     }
 
     private static object? Call(object target, string method, params object?[] args) =>
-        target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.Invoke(target, args);
+        target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly)!.Invoke(target, args);
 
     [Fact]
     public void ToolKeyChangesWhatTheDragDrawsAndUndoRemovesIt()
@@ -93,6 +93,21 @@ public class CaptureHistoryAndEditorTests
 
         Call(editor, "OnMainKeyDown", null, new KeyEventArgs(Keys.Control | Keys.Z));
         Assert.Equal(white, Edited().GetPixel(20, 50).ToArgb());
+    }
+
+    [Fact]
+    public void SelectionBeingDraggedShowsTheWhiteLineInsideTheBlueBorder()
+    {
+        using var overlay = new AreaSelectionOverlay();
+        Call(overlay, "OnMouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 100, 100, 0));
+        Call(overlay, "OnMouseMove", null, new MouseEventArgs(MouseButtons.Left, 0, 300, 200, 0));
+        using var screen = new Bitmap(400, 300);
+        using (var g = Graphics.FromImage(screen))
+            Call(overlay, "OnPaint", null, new PaintEventArgs(g, new Rectangle(0, 0, 400, 300)));
+
+        // A borda azul de 3 px cobre as colunas 99 a 101 e 299 a 301
+        Assert.Equal(Color.White.ToArgb(), screen.GetPixel(102, 150).ToArgb());
+        Assert.Equal(Color.White.ToArgb(), screen.GetPixel(298, 150).ToArgb());
     }
 }
 
