@@ -336,10 +336,9 @@ namespace OCRNotesTray.Forms
                         // always added, even when the content is shorter than that.
                         MessageBox.Show($"📱 Enviado para Android:\n\n{selectedEntry.Content.Substring(0, Math.Min(100, selectedEntry.Content.Length))}...", 
                             "Sucesso", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                        UpdateStatus("✅ Enviado para Android com sucesso!");
-                        
-                        // Atualizar histórico
+                        // Atualizar histórico (antes do status: a recarga escreve a contagem de itens)
                         LoadClipboardHistory();
+                        UpdateStatus("✅ Enviado para Android com sucesso!");
                     }
                     else
                     {

@@ -1,4 +1,6 @@
+using System.Windows.Forms;
 using OCRNotesTray.Controllers;
+using OCRNotesTray.Forms;
 using OCRNotesTray.Services;
 using Xunit;
 
@@ -44,5 +46,40 @@ public class ClipboardHistoryTests
         Ui.PumpUntil(() => false, 500);
 
         Assert.Equal(expected, app.ClipboardHistory.Count(i => i.Content.Contains(word)));
+    }
+}
+
+public class ClipboardHistoryFormTests
+{
+    private static T Field<T>(object form, string name) =>
+        (T)form.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(form)!;
+
+    [Fact]
+    public void NoteSentToThePhoneLeavesTheSuccessStatus()
+    {
+        using var app = new ApplicationController();
+        Ui.PumpUntil(() => false, 1500); // o histórico do banco termina de carregar
+        using var phone = PhoneClient.Connect(app);
+        phone.Send("{\"Type\":\"ClipboardSync\",\"Content\":\"volta ao telefone\"}");
+        Assert.True(Ui.PumpUntil(() => app.ClipboardHistory.Any(i => i.Content == "volta ao telefone")));
+
+        // No thread da interface, onde o Mono põe a continuação do envio, como no programa
+        var status = (string)TestEnvironment.UiControl.Invoke(new Func<string>(() =>
+        {
+            using var history = new ClipboardHistoryForm();
+            history.SetApplicationController(app);
+            history.Show();
+            Field<ListView>(history, "listViewHistory").Items[0].Selected = true;
+            // O usuário fecha o aviso de sucesso
+            using var closer = new System.Windows.Forms.Timer { Interval = 200 };
+            closer.Tick += (s, e) => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Sucesso")?.Close();
+            closer.Start();
+            Field<Button>(history, "btnSendToAndroid").PerformClick();
+            var label = Field<Label>(history, "lblStatus");
+            Ui.PumpUntil(() => label.Text.StartsWith("✅", StringComparison.Ordinal), 3000);
+            return label.Text;
+        }));
+        Assert.Equal("✅ Enviado para Android com sucesso!", status);
+        app.StopServer();
     }
 }

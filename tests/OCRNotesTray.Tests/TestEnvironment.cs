@@ -18,6 +18,11 @@ public static class TestEnvironment
     /// </summary>
     public static Thread UiThread { get; private set; } = null!;
 
+    /// <summary>
+    /// Um controle desse thread, para rodar nele (Invoke) o que o programa roda no thread da interface
+    /// </summary>
+    public static Control UiControl { get; private set; } = null!;
+
     [ModuleInitializer]
     public static void Init()
     {
@@ -30,7 +35,7 @@ public static class TestEnvironment
         settings.SaveSettings();
 
         using var ready = new ManualResetEventSlim();
-        UiThread = new Thread(() => { NotificationService.Initialize(); ready.Set(); Application.Run(); }) { IsBackground = true };
+        UiThread = new Thread(() => { NotificationService.Initialize(); UiControl = new Control(); _ = UiControl.Handle; ready.Set(); Application.Run(); }) { IsBackground = true };
         UiThread.SetApartmentState(ApartmentState.STA);
         UiThread.Start();
         ready.Wait();
