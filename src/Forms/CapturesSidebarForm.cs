@@ -48,8 +48,8 @@ namespace OCRNotesTray.Forms
             // Usar Multi-Monitor Helper para obter a área de trabalho
             var screenBounds = Services.MultiMonitorHelper.GetWorkingAreaForWindow(this);
             
-            // Posicionar no canto superior esquerdo
-            Location = new Point(0, 0);
+            // Posicionar no canto superior esquerdo da área de trabalho
+            Location = screenBounds.Location;
             // Width is fixed at 80, which fits a 70-pixel panel plus margins; height follows the
             // working area of the monitor holding this form.
             Size = new Size(SIDEBAR_WIDTH, screenBounds.Height);
@@ -108,8 +108,11 @@ namespace OCRNotesTray.Forms
             // Layout is suspended while up to 20 panels are added, so the panel arranges them once
             // at ResumeLayout.
             _thumbnailPanel.SuspendLayout();
-            // Clear removes the old panels without disposing them or their thumbnail images.
+            // Clear removes the old panels; disposing them right after also releases their tooltips,
+            // fonts and the thumbnails made only for them.
+            var oldThumbnails = _thumbnailPanel.Controls.Cast<Control>().ToList();
             _thumbnailPanel.Controls.Clear();
+            oldThumbnails.ForEach(old => old.Dispose());
 
             // Mostrar apenas as primeiras 20 capturas
             var recentCaptures = _captures.Take(20);
@@ -185,16 +188,24 @@ namespace OCRNotesTray.Forms
 
                     label.Click += OnThumbnailClick;
                     label.DoubleClick += OnThumbnailDoubleClick;
+                    label.Disposed += (s, e) => label.Font.Dispose();
                     
                     panel.Controls.Add(label);
                 }
 
                 // Tooltip com informações
                 var toolTip = new ToolTip();
-                // The tooltip is attached to the outer panel only; the picture box or label
-                // filling it receives the hover instead.
+                // The tooltip is attached to the outer panel and to the picture box or label
+                // filling it, which is the one that receives the hover.
                 var info = $"{capture.Width}x{capture.Height}\n{capture.Timestamp:dd/MM HH:mm}";
                 toolTip.SetToolTip(panel, info);
+                toolTip.SetToolTip(panel.Controls[0], info);
+                // Descartar a dica com o painel, e a miniatura se não for a guardada na captura
+                panel.Disposed += (s, e) =>
+                {
+                    toolTip.Dispose();
+                    if (thumbnailImage != capture.Thumbnail) thumbnailImage?.Dispose();
+                };
 
                 return panel;
             }
@@ -253,8 +264,9 @@ namespace OCRNotesTray.Forms
             }
 
             var screenBounds = Services.MultiMonitorHelper.GetWorkingAreaForWindow(this);
-            Location = new Point(0, 0);
-            // Only height is refreshed; the bar stays at screen origin (0,0) with its fixed width.
+            Location = screenBounds.Location;
+            // The bar goes back to the working area's top-left corner and takes its height; the
+            // width stays fixed.
             Height = screenBounds.Height;
         }
 
@@ -281,8 +293,8 @@ namespace OCRNotesTray.Forms
                     {
                         foreach (Control innerControl in panel.Controls)
                         {
-                            // Only picture box images are disposed here; the controls themselves
-                            // are disposed by base.Dispose through the control tree.
+                            // Only picture box images are disposed here; the controls themselves,
+                            // with their tooltips, are disposed by base.Dispose through the control tree.
                             if (innerControl is PictureBox pb && pb.Image != null)
                             {
                                 pb.Image.Dispose();
