@@ -250,9 +250,9 @@ namespace OCRNotesTray.Forms
                 
                 // Replaces the whole list, so installed flags must be recomputed afterwards.
                 _availableLanguages = await _languageService.GetAvailableLanguagesAsync();
-                // Order matters on first load: available rows are drawn before
-                // RefreshInstalledLanguages sets IsInstalled, so they can show stale status until
-                // the next refresh.
+                // The service has already set IsInstalled from the same tessdata scan, so the
+                // available rows are drawn with the right status; RefreshInstalledLanguages then
+                // recomputes the same flags.
                 RefreshAvailableLanguages();
                 RefreshInstalledLanguages();
                 
