@@ -87,7 +87,7 @@ public class CaptureHistoryAndEditorTests
     }
 
     private static object? Call(object target, string method, params object?[] args) =>
-        target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.Invoke(target, args);
+        target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly)!.Invoke(target, args);
 
     [Fact]
     public void ToolKeyChangesWhatTheDragDrawsAndUndoRemovesIt()
@@ -165,5 +165,42 @@ public class CaptureHistoryAndEditorTests
         using var processing = new OCRNotesTray.Forms.FloatingToolbars.CombinedProcessingToolbar();
         foreach (var toolbar in new Form[] { editing, processing })
             Assert.All(toolbar.Controls.Cast<Control>(), button => Assert.InRange(button.Right, 0, toolbar.ClientSize.Width));
+    }
+
+    [Fact]
+    public void SelectionBeingDraggedShowsTheWhiteLineInsideTheBlueBorder()
+    {
+        using var overlay = new AreaSelectionOverlay();
+        Call(overlay, "OnMouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 100, 100, 0));
+        Call(overlay, "OnMouseMove", null, new MouseEventArgs(MouseButtons.Left, 0, 300, 200, 0));
+        using var screen = new Bitmap(400, 300);
+        using (var g = Graphics.FromImage(screen))
+            Call(overlay, "OnPaint", null, new PaintEventArgs(g, new Rectangle(0, 0, 400, 300)));
+
+        // A borda azul de 3 px cobre as colunas 99 a 101 e 299 a 301
+        Assert.Equal(Color.White.ToArgb(), screen.GetPixel(102, 150).ToArgb());
+        Assert.Equal(Color.White.ToArgb(), screen.GetPixel(298, 150).ToArgb());
+    }
+}
+
+public class CaptureToolbarTests
+{
+    [Fact]
+    public void ToolbarShowsItsBorderAndTakesLetterKeysWhileAButtonHasFocus()
+    {
+        var capture = new OCRNotesTray.Models.ScreenCapture { Image = new Bitmap(100, 60), CaptureArea = new Rectangle(200, 200, 100, 60) };
+        var copied = false;
+        using var toolbar = new CaptureToolbarForm(capture);
+        toolbar.OnCopyRequested += c => copied = true;
+        toolbar.Show();
+        Ui.PumpUntil(() => false, 500);
+
+        var edge = (Bitmap)new ScreenCaptureService().CaptureArea(new Rectangle(toolbar.Left, toolbar.Top + 40, 1, 1)).Image!;
+        Assert.Equal(Color.FromArgb(80, 80, 80).ToArgb(), edge.GetPixel(0, 0).ToArgb());
+
+        // Sem gerenciador de janelas o teclado do X vai para a janela sob o ponteiro
+        System.Diagnostics.Process.Start("xdotool", $"mousemove {toolbar.Left + 20} {toolbar.Top + 45}")!.WaitForExit();
+        Ui.Press("c"); // o botão Copiar tem o foco
+        Assert.True(Ui.PumpUntil(() => copied));
     }
 }
