@@ -249,8 +249,8 @@ public class SocketServer : IDisposable
                 }
                 else
                 {
-                    Console.WriteLine($"🔌 Conexão perdida - disparando evento DeviceDisconnected");
-                    DeviceDisconnected?.Invoke();
+                    // DeviceDisconnected é disparado uma vez, no finally de HandleClientConnectionAsync
+                    Console.WriteLine($"🔌 Conexão perdida - encerrando escuta");
                     break;
                 }
             }
@@ -274,8 +274,7 @@ public class SocketServer : IDisposable
                 // Se for erro de rede, desconectar
                 if (ex is SocketException || ex is System.IO.IOException)
                 {
-                    Console.WriteLine($"🔌 Erro na conexão - disparando evento DeviceDisconnected");
-                    DeviceDisconnected?.Invoke();
+                    Console.WriteLine($"🔌 Erro na conexão - encerrando escuta");
                     break;
                 }
                 
@@ -322,9 +321,11 @@ public class SocketServer : IDisposable
             var lengthBuffer = new byte[4];
             var bytesRead = 0;
             
-            while (bytesRead < 4 && !cancellationToken.IsCancellationRequested)
+            // Só a espera pelo início de um quadro é cancelável: um quadro começado é lido inteiro,
+            // senão o resto dele seria lido depois como o tamanho do próximo
+            while (bytesRead < 4)
             {
-                var read = await _stream.ReadAsync(lengthBuffer.AsMemory(bytesRead, 4 - bytesRead), cancellationToken);
+                var read = await _stream.ReadAsync(lengthBuffer.AsMemory(bytesRead, 4 - bytesRead), bytesRead == 0 ? cancellationToken : CancellationToken.None);
                 if (read == 0) 
                 {
                     Console.WriteLine("❌ Conexão fechada pelo cliente durante leitura do tamanho");
@@ -350,9 +351,9 @@ public class SocketServer : IDisposable
             var dataBuffer = new byte[dataLength];
             bytesRead = 0;
             
-            while (bytesRead < dataLength && !cancellationToken.IsCancellationRequested)
+            while (bytesRead < dataLength)
             {
-                var read = await _stream.ReadAsync(dataBuffer.AsMemory(bytesRead, dataLength - bytesRead), cancellationToken);
+                var read = await _stream.ReadAsync(dataBuffer.AsMemory(bytesRead, dataLength - bytesRead), CancellationToken.None);
                 if (read == 0) 
                 {
                     Console.WriteLine("❌ Conexão fechada pelo cliente durante leitura dos dados");
@@ -365,7 +366,8 @@ public class SocketServer : IDisposable
             Console.WriteLine($"✅ Dados recebidos com sucesso: {dataLength} bytes");
             return dataBuffer;
         }
-        catch (Exception ex)
+        // O cancelamento (o tempo limite de uma mensagem) chega a quem espera, que continua a escuta
+        catch (Exception ex) when (ex is not OperationCanceledException)
         {
             Console.WriteLine($"💥 Erro ao receber dados: {ex.Message}");
             Console.WriteLine($"Stack trace: {ex.StackTrace}");

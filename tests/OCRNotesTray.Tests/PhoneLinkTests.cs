@@ -23,6 +23,8 @@ public class PhoneLinkTests
         }
 
         Assert.True(Ui.PumpUntil(() => !app.IsConnected && statuses.Last() == "Desconectado"));
+        Ui.PumpUntil(() => false, 500);
+        Assert.Single(statuses, "Desconectado"); // uma desconexão, um aviso
         app.StopServer();
     }
 
