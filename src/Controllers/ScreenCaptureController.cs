@@ -220,7 +220,7 @@ namespace OCRNotesTray.Controllers
                 if (_settingsService.Settings.AddCaptureOnScreenshot)
                 {
                     // Fire-and-forget: AddToHistory catches its own errors, so a failed save is
-                    // only logged and never reaches OnCaptureError.
+                    // logged and shown by the history service and never reaches OnCaptureError.
                     _ = Task.Run(async () =>
                     {
                         await AddToHistory(capture);

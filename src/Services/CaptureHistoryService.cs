@@ -17,6 +17,8 @@ namespace OCRNotesTray.Services
     {
         private readonly CaptureDbContext _context;
         private readonly object _lock = new object();
+        // Um DbContext não aceita operações simultâneas: cada uso do _context passa por aqui
+        private readonly System.Threading.SemaphoreSlim _dbSemaphore = new System.Threading.SemaphoreSlim(1, 1);
         private readonly List<ScreenCapture> _inMemoryCaptures;
         private readonly HashSet<string> _activeReferences; // Para rastrear capturas em uso
         private const int MaxCapturesInMemory = 50;
@@ -105,11 +107,11 @@ namespace OCRNotesTray.Services
                         // Verifica se a captura está sendo usada
                         if (_activeReferences.Contains(oldCapture.Id))
                         {
-                            // Se está em uso, para de remover
+                            // Se está em uso, pula ela e descarta as mais novas que estão livres
                             Console.WriteLine($"⚠️ Captura {oldCapture.Id} está em uso, não será descartada");
-                            // Trimming stops at the first in-use capture from the end, so the list
-                            // can stay above MaxCapturesInMemory until RemoveActiveReference runs
-                            // TryCleanupMemory.
+                            // TryCleanupMemory skips in-use captures, so the list goes back to
+                            // MaxCapturesInMemory unless every capture beyond it is in use.
+                            TryCleanupMemory();
                             break;
                         }
                         
@@ -125,10 +127,11 @@ namespace OCRNotesTray.Services
                 // Salva no banco de forma assíncrona
                 await Task.Run(async () =>
                 {
+                    await _dbSemaphore.WaitAsync();
                     try
                     {
-                        // The database write runs after the lock is released and uses the shared
-                        // _context, which other methods also use outside the lock.
+                        // The database write runs after the lock is released; the shared _context
+                        // is used only while holding _dbSemaphore.
                         var entity = CaptureEntity.FromScreenCapture(capture);
                         await _context.Captures.AddAsync(entity);
                         await _context.SaveChangesAsync();
@@ -141,6 +144,11 @@ namespace OCRNotesTray.Services
                     catch (Exception ex)
                     {
                         Console.WriteLine($"❌ Erro ao salvar captura no banco: {ex.Message}");
+                        throw;
+                    }
+                    finally
+                    {
+                        _dbSemaphore.Release();
                     }
                 });
             }
@@ -148,6 +156,8 @@ namespace OCRNotesTray.Services
             {
                 Console.WriteLine($"❌ Erro ao adicionar captura: {ex.Message}");
                 NotificationService.ShowError($"Erro ao salvar captura: {ex.Message}", 5000);
+                // Quem chamou também fica sabendo que a captura não foi gravada
+                throw;
             }
         }
 
@@ -202,6 +212,7 @@ namespace OCRNotesTray.Services
             }
 
             // Se não está na memória, busca no banco
+            _dbSemaphore.Wait();
             try
             {
                 // This fallback reads the database outside the lock and builds a new ScreenCapture
@@ -214,10 +225,15 @@ namespace OCRNotesTray.Services
                 Console.WriteLine($"❌ Erro ao buscar captura {id}: {ex.Message}");
                 return null;
             }
+            finally
+            {
+                _dbSemaphore.Release();
+            }
         }
 
         public async Task RemoveCaptureAsync(string id)
         {
+            await _dbSemaphore.WaitAsync();
             try
             {
                 // Remove da memória
@@ -227,7 +243,9 @@ namespace OCRNotesTray.Services
                     if (memoryCapture != null)
                     {
                         _inMemoryCaptures.Remove(memoryCapture);
-                        memoryCapture.Dispose();
+                        // Uma captura em uso (editor aberto) não é descartada: quem a usa ainda a desenha
+                        if (!_activeReferences.Contains(id))
+                            memoryCapture.Dispose();
                     }
                 }
 
@@ -245,10 +263,15 @@ namespace OCRNotesTray.Services
             {
                 Console.WriteLine($"❌ Erro ao remover captura: {ex.Message}");
             }
+            finally
+            {
+                _dbSemaphore.Release();
+            }
         }
 
         public async Task ClearHistoryAsync()
         {
+            await _dbSemaphore.WaitAsync();
             try
             {
                 lock (_lock)
@@ -270,6 +293,10 @@ namespace OCRNotesTray.Services
             {
                 Console.WriteLine($"❌ Erro ao limpar histórico: {ex.Message}");
                 NotificationService.ShowError($"Erro ao limpar histórico: {ex.Message}", 5000);
+            }
+            finally
+            {
+                _dbSemaphore.Release();
             }
         }
 
@@ -324,6 +351,7 @@ namespace OCRNotesTray.Services
 
         public async Task<(int InMemory, int InDatabase, long StorageMB, int ActiveReferences)> GetStatsAsync()
         {
+            await _dbSemaphore.WaitAsync();
             try
             {
                 // Memory and reference counts are read without the lock, so they are a snapshot
@@ -344,6 +372,10 @@ namespace OCRNotesTray.Services
                 // On any failure every field is zero, so a real empty history cannot be told apart
                 // from an error.
                 return (0, 0, 0, 0);
+            }
+            finally
+            {
+                _dbSemaphore.Release();
             }
         }
 

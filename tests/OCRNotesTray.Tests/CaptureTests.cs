@@ -71,6 +71,34 @@ public class CaptureHistoryAndEditorTests
         Assert.Equal(new Rectangle(5, 6, 64, 32), loaded.CaptureArea);
     }
 
+    [Fact]
+    public async Task CapturesSavedTogetherAreAllStored()
+    {
+        var captures = Enumerable.Range(0, 30).Select(_ => new OCRNotesTray.Models.ScreenCapture { Image = WhiteImage(16, 16) }).ToList();
+        using (var history = new CaptureHistoryService())
+            await Task.WhenAll(captures.Select(history.AddCaptureAsync));
+
+        using var restarted = new CaptureHistoryService();
+        Assert.All(captures, c => Assert.NotNull(restarted.GetCaptureById(c.Id)));
+    }
+
+    [Fact]
+    public async Task CaptureInUseStaysUsableWhileNewerOnesAreTrimmedAndAfterItIsRemoved()
+    {
+        using var history = new CaptureHistoryService();
+        var inUse = new OCRNotesTray.Models.ScreenCapture { Image = WhiteImage(16, 16) };
+        await history.AddCaptureAsync(inUse);
+        history.AddActiveReference(inUse.Id); // aberta num editor
+        for (var i = 0; i < 50; i++)
+            await history.AddCaptureAsync(new OCRNotesTray.Models.ScreenCapture { Image = WhiteImage(16, 16) });
+
+        Assert.Equal(50, history.GetRecentCaptures(100).Count);
+        Assert.Contains(inUse, history.GetRecentCaptures(100));
+
+        await history.RemoveCaptureAsync(inUse.Id);
+        Assert.Equal(new Size(16, 16), inUse.Image!.Size);
+    }
+
     private static object? Call(object target, string method, params object?[] args) =>
         target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.Invoke(target, args);
 
