@@ -217,8 +217,8 @@ namespace OCRNotesTray.Services
             if (string.IsNullOrEmpty(content))
                 return false;
 
-            // Only the add and read paths take the semaphore. The other methods use the same
-            // DbContext without it, so their calls must not overlap with these.
+            // Only the add, read and connection-log paths take the semaphore. The other methods use
+            // the same DbContext without it, so their calls must not overlap with these.
             await _dbSemaphore.WaitAsync();
             try
             {
@@ -501,6 +501,7 @@ namespace OCRNotesTray.Services
         /// </summary>
         public async Task<bool> LogConnectionAsync(string deviceId, string deviceName, string ipAddress, bool wasSuccessful = true)
         {
+            await _dbSemaphore.WaitAsync();
             try
             {
                 // A log row is written for every call, including failed connections when
@@ -521,6 +522,10 @@ namespace OCRNotesTray.Services
             {
                 Console.WriteLine($"❌ Erro ao registrar conexão: {ex.Message}");
                 return false;
+            }
+            finally
+            {
+                _dbSemaphore.Release();
             }
         }
 
