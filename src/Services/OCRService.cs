@@ -20,6 +20,8 @@ namespace OCRNotesTray.Services
         private TesseractEngine? _ocrEngine;
         private readonly SettingsService _settingsService;
         private bool _disposed = false;
+        // O motor do Tesseract processa uma imagem por vez: extrações e reinicialização se revezam
+        private readonly object _engineLock = new object();
 
         // Eventos
         public event Action<string>? OnTextExtracted;
@@ -103,8 +105,9 @@ namespace OCRNotesTray.Services
                 _ocrEngine = new TesseractEngine(tessdataPath, configuredLanguages, EngineMode.Default);
                 
                 // Configurações para melhor performance e qualidade
-                _ocrEngine.SetVariable("tessedit_char_whitelist", 
-                    "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789!@#$%^&*()_+-=[]{}|;':\",./<>?áàâãçéêíóôõúüÁÀÂÃÇÉÊÍÓÔÕÚÜ ");
+                // Lista de caracteres vazia: sem restrição, cada idioma instalado reconhece todo o
+                // seu alfabeto e os símbolos comuns
+                _ocrEngine.SetVariable("tessedit_char_whitelist", "");
                 // Keeps runs of spaces between words in the output; CleanExtractedText later
                 // collapses them to single spaces anyway.
                 _ocrEngine.SetVariable("preserve_interword_spaces", "1");
@@ -257,10 +260,14 @@ namespace OCRNotesTray.Services
                         using var pix = Pix.LoadFromMemory(memoryStream.ToArray());
                         
                         // Executa o OCR
-                        using var page = _ocrEngine.Process(pix);
-                        // Trim removes the trailing newlines Tesseract adds, so a page with only
-                        // whitespace becomes empty here.
-                        var text = page.GetText().Trim();
+                        string text;
+                        lock (_engineLock)
+                        {
+                            using var page = _ocrEngine.Process(pix);
+                            // Trim removes the trailing newlines Tesseract adds, so a page with
+                            // only whitespace becomes empty here.
+                            text = page.GetText().Trim();
+                        }
 
                         if (string.IsNullOrWhiteSpace(text))
                         {
@@ -423,11 +430,14 @@ namespace OCRNotesTray.Services
                 // The old engine is disposed before a new one is built, so a failed
                 // re-initialization leaves OCR unavailable instead of keeping the previous
                 // languages.
-                _ocrEngine?.Dispose();
-                _ocrEngine = null;
-                // The configured languages are read again here, so changes to OCRLanguages take
-                // effect only after this call.
-                InitializeOCREngine();
+                lock (_engineLock)
+                {
+                    _ocrEngine?.Dispose();
+                    _ocrEngine = null;
+                    // The configured languages are read again here, so changes to OCRLanguages
+                    // take effect only after this call.
+                    InitializeOCREngine();
+                }
                 Console.WriteLine("🔄 OCRService: Motor OCR reinicializado");
             }
             catch (Exception ex)

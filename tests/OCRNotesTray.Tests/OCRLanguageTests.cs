@@ -61,4 +61,16 @@ public class OCRLanguageTests : IDisposable
         using var ocr = new OCRService(_settings);
         Assert.Contains("HELLO", await ocr.ExtractTextFromFileAsync(image));
     }
+
+    [Fact]
+    public async Task ReadsStartedTogetherEachGetTheirWholeText()
+    {
+        Ui.InstallLanguage("eng");
+        var texts = new[] { @"C:\temp ~home", "HELLO WORLD" };
+        var images = texts.Select((t, i) => Ui.TextImage(t, $"together{i}.png")).ToArray();
+
+        using var ocr = new OCRService(_settings);
+        var reads = await Task.WhenAll(images.Select(image => Task.Run(() => ocr.ExtractTextFromFileAsync(image))));
+        Assert.Equal(texts, reads);
+    }
 }
