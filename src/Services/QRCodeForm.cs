@@ -24,7 +24,9 @@ public class QRCodeForm : Form
         
         InitializeComponent();
         GenerateAndDisplayQRCode();
-        StartTimeoutTimer();
+        // Se a geração falhou, Close já descartou o formulário: sem contagem de tempo
+        if (!IsDisposed)
+            StartTimeoutTimer();
     }
 
     private void InitializeComponent()

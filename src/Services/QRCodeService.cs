@@ -119,10 +119,11 @@ namespace OCRNotesTray.Services
         {
             try
             {
-                // The bitmap goes to the PictureBox and is not disposed here when the form closes.
-                var qrBitmap = GenerateQRCode(connectionInfo);
+                // The bitmap goes to the PictureBox; it and the form are disposed once the dialog
+                // closes.
+                using var qrBitmap = GenerateQRCode(connectionInfo);
                 
-                _currentQRForm = new Form
+                using var qrForm = _currentQRForm = new Form
                 {
                     Text = "QR Code - Escaneie no Android",
                     Size = new Size(400, 450),

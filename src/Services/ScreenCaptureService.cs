@@ -206,8 +206,9 @@ namespace OCRNotesTray.Services
                 // was created with instead of raising an error.
                 BitBlt(memoryDC, 0, 0, area.Width, area.Height, desktopDC, area.X, area.Y, SRCCOPY);
                 
-                // Converte o bitmap GDI para Image .NET
-                var result = new Bitmap(Image.FromHbitmap(bitmap));
+                // Converte o bitmap GDI para Image .NET (a imagem intermediária é liberada após a cópia)
+                using var fromHbitmap = Image.FromHbitmap(bitmap);
+                var result = new Bitmap(fromHbitmap);
                 
                 return result;
             }

@@ -145,6 +145,10 @@ namespace OCRNotesTray.Services
                 
                 Console.WriteLine("⚠️ Tema será aplicado pelo ThemeService quando disponível");
                 
+                // Um QR Code que não pôde ser gerado já foi avisado e o formulário descartado
+                if (qrForm.IsDisposed)
+                    return;
+
                 Console.WriteLine("👁️ Mostrando QRCodeForm...");
                 qrForm.Show();
                 
