@@ -62,8 +62,7 @@ namespace OCRNotesTray.Services
 
             // The result of the constructor's load is not checked. If even English failed, the
             // table is empty and every GetString returns "[key]". If a fallback to English
-            // happened, CurrentLanguage still reports the requested code while the text is
-            // English.
+            // happened, CurrentLanguage reports "en", the language of the text.
             Console.WriteLine($"🌐 LocalizationService: Idioma detectado/carregado: {_currentLanguage}");
             Console.WriteLine($"📁 LocalizationService: Caminho dos arquivos: {_localizationPath}");
             Console.WriteLine($"📊 LocalizationService: Total de traduções carregadas: {_currentTranslations.Count}");
@@ -193,13 +192,12 @@ namespace OCRNotesTray.Services
                 // Carregar novas traduções
                 if (LoadTranslations(languageCode))
                 {
-                    // The code is recorded only after the load reports success. The load can
-                    // succeed by falling back to English, and then this code names a language
-                    // whose text is English.
-                    _currentLanguage = languageCode;
+                    // LoadTranslations records the code of the table it loaded. The load can
+                    // succeed by falling back to English, and then the code saved and announced
+                    // is "en", not the one requested.
                     // The setting is saved before the event fires, so handlers that read settings
                     // already see the new code.
-                    SaveLanguage(languageCode);
+                    SaveLanguage(_currentLanguage);
                     
                     // Notificar mudança de idioma
                     OnLanguageChanged?.Invoke(_currentLanguage);
@@ -226,8 +224,9 @@ namespace OCRNotesTray.Services
         {
             try
             {
-                // This uses CurrentCulture, the regional formatting culture, not CurrentUICulture.
-                var systemCulture = CultureInfo.CurrentCulture;
+                // This uses CurrentUICulture, the display language, not the regional formatting
+                // culture.
+                var systemCulture = CultureInfo.CurrentUICulture;
                 // The two-letter name reduces a regional culture to its base code, for example
                 // "pt-BR" to "pt".
                 var languageCode = systemCulture.TwoLetterISOLanguageName.ToLower();
@@ -308,9 +307,10 @@ namespace OCRNotesTray.Services
                 
                 if (translations != null)
                 {
-                    // The active table is replaced only here, so a failed read leaves the previous
-                    // translations in use.
+                    // The active table and its code are replaced only here, so a failed read leaves
+                    // the previous translations in use.
                     _currentTranslations = translations;
+                    _currentLanguage = languageCode;
                     Console.WriteLine($"✅ Traduções carregadas: {_currentTranslations.Count} chaves para {languageCode}");
                     return true;
                 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Reflection;
 using OCRNotesTray.Services;
 using Xunit;
@@ -19,6 +20,41 @@ public class LocalizationTests
             // Um arquivo carregado substitui a tabela inteira: a chave que faltar aparece como [chave]
             Assert.All(english.Keys, key => Assert.NotEqual($"[{key}]", localization.GetString(key)));
             Assert.NotEqual(english["tray.select_area"], localization.GetString("tray.select_area"));
+        }
+    }
+
+    [Fact]
+    public void LanguageWhoseFileIsMissingIsRecordedAndSavedAsTheEnglishShown()
+    {
+        var french = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Localization", "fr.json");
+        File.Move(french, french + ".off");
+        try
+        {
+            var localization = new LocalizationService(new SettingsService());
+            localization.SetLanguage("fr");
+            Assert.Equal("en", localization.CurrentLanguage);
+            Assert.Equal("en", new SettingsService().Settings.InterfaceLanguage);
+        }
+        finally
+        {
+            File.Move(french + ".off", french);
+        }
+    }
+
+    [Fact]
+    public void FirstStartFollowsTheDisplayLanguageNotTheRegionalFormat()
+    {
+        var thread = Thread.CurrentThread;
+        var (culture, uiCulture) = (thread.CurrentCulture, thread.CurrentUICulture);
+        thread.CurrentCulture = new CultureInfo("fr-FR");
+        thread.CurrentUICulture = new CultureInfo("es-ES");
+        try
+        {
+            Assert.Equal("es", new LocalizationService().CurrentLanguage);
+        }
+        finally
+        {
+            (thread.CurrentCulture, thread.CurrentUICulture) = (culture, uiCulture);
         }
     }
 }
