@@ -37,8 +37,9 @@ public class NotificationThreadTests
         Task.Run(() => NotificationService.ShowInfo("aviso do trabalho", 1000)).Wait();
 
         NotificationForm? notice = null;
-        Assert.True(Ui.PumpUntil(() => (notice = Application.OpenForms.OfType<NotificationForm>()
-            .FirstOrDefault(f => f.Controls[0].Text.Contains("aviso do trabalho"))) != null));
+        // A lista de formulários abertos é lida no thread da interface, que a altera
+        Assert.True(Ui.PumpUntil(() => (notice = (NotificationForm?)TestEnvironment.UiControl.Invoke(new Func<NotificationForm?>(() => Application.OpenForms.OfType<NotificationForm>()
+            .FirstOrDefault(f => f.Controls[0].Text.Contains("aviso do trabalho"))))) != null));
         // Um aviso de outro thread de interface faria o overlay de seleção nascer e morrer com ele
         Assert.Same(TestEnvironment.UiThread, notice!.Invoke(new Func<Thread>(() => Thread.CurrentThread)));
     }
@@ -221,10 +222,9 @@ public class CaptureToolbarTests
         using var toolbar = new CaptureToolbarForm(capture);
         toolbar.OnCopyRequested += c => copied = true;
         toolbar.Show();
-        Ui.PumpUntil(() => false, 500);
 
-        var edge = (Bitmap)new ScreenCaptureService().CaptureArea(new Rectangle(toolbar.Left, toolbar.Top + 40, 1, 1)).Image!;
-        Assert.Equal(Color.FromArgb(80, 80, 80).ToArgb(), edge.GetPixel(0, 0).ToArgb());
+        int Edge() => ((Bitmap)new ScreenCaptureService().CaptureArea(new Rectangle(toolbar.Left, toolbar.Top + 40, 1, 1)).Image!).GetPixel(0, 0).ToArgb();
+        Assert.True(Ui.PumpUntil(() => Edge() == Color.FromArgb(80, 80, 80).ToArgb()));
 
         // Sem gerenciador de janelas o teclado do X vai para a janela sob o ponteiro
         System.Diagnostics.Process.Start("xdotool", $"mousemove {toolbar.Left + 20} {toolbar.Top + 45}")!.WaitForExit();

@@ -21,6 +21,8 @@ public class PhoneLinkTests
         using (PhoneClient.Connect(app, "Pixel"))
         {
             Assert.True(app.IsConnected);
+            // O status de conectado chega pelo thread do servidor, logo depois de a janela fechar
+            Assert.True(Ui.PumpUntil(() => statuses.Count == 2));
             Assert.Equal(new[] { "Aguardando conexão...", "Conectado: Pixel" }, statuses);
             Assert.Contains(app.GetKnownDevices(), d => d.DeviceName == "Pixel");
         }
