@@ -42,13 +42,13 @@ internal static class Program
 
         try
         {
-            var refactoredTrayApp = new RefactoredTrayApplication();
+            var trayApp = new RefactoredTrayApplication();
             
             // The flag is only checked as an exact argument; the manager opens before the message
             // loop starts.
             if (openLanguageManager)
             {
-                refactoredTrayApp.OpenLanguageManager();
+                trayApp.OpenLanguageManager();
             }
 
             // Runs a message loop with no main form, so the process stays alive on the tray until

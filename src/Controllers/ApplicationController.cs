@@ -162,7 +162,7 @@ namespace OCRNotesTray.Controllers
             {
                 // Detectar IP de rede
                 _currentServerIP = SocketServer.GetLocalIP();
-                _currentServerPort = 8889;
+                _currentServerPort = SocketServer.DEFAULT_PORT;
 
                 // Iniciar servidor
                 var serverStarted = await _communicationController.StartServerAsync(_currentServerIP, _currentServerPort);
@@ -749,8 +749,7 @@ namespace OCRNotesTray.Controllers
             }
             else
             {
-                var timeUntilNextCheck = nextCheckTime.ToString("HH:mm dd/MM");
-                System.Console.WriteLine($"🔄 Próxima verificação de atualização: {timeUntilNextCheck}");
+                System.Console.WriteLine($"🔄 Próxima verificação de atualização: {nextCheckTime.ToString("HH:mm dd/MM")}");
             }
         }
 
