@@ -52,8 +52,7 @@ public class MessageTypeConverter : JsonConverter<MessageType>
     {
         if (reader.TokenType == JsonTokenType.String)
         {
-            var stringValue = reader.GetString();
-            return stringValue?.ToLowerInvariant() switch
+            return reader.GetString()?.ToLowerInvariant() switch
             {
                 "clipboardsync" => MessageType.ClipboardSync,
                 "noteshare" => MessageType.NoteShare,
@@ -70,8 +69,7 @@ public class MessageTypeConverter : JsonConverter<MessageType>
         // Fallback para números
         if (reader.TokenType == JsonTokenType.Number)
         {
-            var intValue = reader.GetInt32();
-            return (MessageType)intValue;
+            return (MessageType)reader.GetInt32();
         }
         
         return MessageType.NoteShare; // Default fallback
