@@ -289,8 +289,7 @@ namespace OCRNotesTray.Views
                         {
                             Console.WriteLine("📸 Criando miniatura para " + capture.Id);
                             // Se imagem existe, apenas cria miniatura pequena 
-                            var thumbnail = capture.GetThumbnail(24, 24);
-                            captureItem.Image = thumbnail;
+                            captureItem.Image = capture.GetThumbnail(24, 24);
                         }
                         else
                         {
