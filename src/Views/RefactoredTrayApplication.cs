@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace OCRNotesTray.Views;
 
 /// <summary>
-/// Nova aplicação tray refatorada usando a arquitetura modular.
+/// Aplicação tray usando a arquitetura modular.
 /// </summary>
 public class RefactoredTrayApplication : IDisposable
 {
