@@ -200,10 +200,10 @@ namespace OCRNotesTray.Themes
         /// </summary>
         private void SetCurrentTheme()
         {
-            var settings = _settingsService.Settings.CurrentTheme;
+            var themeType = _settingsService.Settings.CurrentTheme;
             string themeId;
 
-            switch (settings)
+            switch (themeType)
             {
                 case ThemeType.Light:
                     themeId = "light";
