@@ -88,11 +88,9 @@ namespace OCRNotesTray.Themes
             try
             {
                 // Create built-in Material Design themes
-                var lightTheme = CreateMaterialLightTheme();
-                _materialThemes.Add("material-light", lightTheme);
+                _materialThemes.Add("material-light", CreateMaterialLightTheme());
 
-                var darkTheme = CreateMaterialDarkTheme();
-                _materialThemes.Add("material-dark", darkTheme);
+                _materialThemes.Add("material-dark", CreateMaterialDarkTheme());
 
                 Console.WriteLine($"🎨 MaterialThemeManager: {_materialThemes.Count} Material themes loaded");
             }

@@ -458,8 +458,7 @@ namespace OCRNotesTray.Themes
                 contextMenu.ForeColor = config.Colors.MenuForeground;
 
                 // Configurar renderer customizado
-                var renderer = new Renderers.ModernMenuRenderer(config);
-                contextMenu.Renderer = renderer;
+                contextMenu.Renderer = new Renderers.ModernMenuRenderer(config);
 
                 // Aplicar tema aos itens do menu recursivamente
                 foreach (ToolStripItem item in contextMenu.Items)
@@ -512,8 +511,7 @@ namespace OCRNotesTray.Themes
                 // from the one passed when the item was themed, so submenus follow later theme
                 // changes.
                 var config = _currentTheme.Configuration;
-                var renderer = new Renderers.ModernMenuRenderer(config);
-                dropDownItem.DropDown.Renderer = renderer;
+                dropDownItem.DropDown.Renderer = new Renderers.ModernMenuRenderer(config);
                 
                 // Também aplicar cores básicas
                 dropDownItem.DropDown.BackColor = config.Colors.MenuBackground;
