@@ -106,7 +106,7 @@ public class SocketServer : IDisposable
             client.ReceiveTimeout = 30000; // 30 segundos
             client.SendTimeout = 30000;
 
-            var deviceInfo = await PerformSecurityHandshakeAsync(cancellationToken);
+            var deviceInfo = await PerformHandshakeAsync(cancellationToken);
             
             if (deviceInfo != null)
             {
@@ -140,7 +140,7 @@ public class SocketServer : IDisposable
         }
     }
 
-    private async Task<DeviceConnection?> PerformSecurityHandshakeAsync(CancellationToken cancellationToken)
+    private async Task<DeviceConnection?> PerformHandshakeAsync(CancellationToken cancellationToken)
     {
         try
         {
@@ -212,11 +212,11 @@ public class SocketServer : IDisposable
                 using var timeoutCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
                 timeoutCts.CancelAfter(TimeSpan.FromMinutes(5));
                 
-                var encryptedData = await ReceiveDataAsync(timeoutCts.Token);
+                var data = await ReceiveDataAsync(timeoutCts.Token);
                 
-                if (encryptedData != null)
+                if (data != null)
                 {
-                    var message = Encoding.UTF8.GetString(encryptedData);
+                    var message = Encoding.UTF8.GetString(data);
                     
                     // Remover prefixo PLAIN: se presente
                     if (message.StartsWith("PLAIN:"))
