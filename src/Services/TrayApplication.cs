@@ -127,7 +127,7 @@ namespace OCRNotesTray.Services
                 var connectionInfo = new ConnectionInfo
                 {
                     ServerIP = ip,
-                    Port = 8889,
+                    Port = SocketServer.DEFAULT_PORT,
                     SessionId = "simple"
                 };
 
