@@ -331,7 +331,7 @@ namespace OCRNotesTray.Services
 
             Console.WriteLine($"🧹 Tentando limpeza: {_inMemoryCaptures.Count} capturas na memória, máximo {MaxCapturesInMemory}");
             
-            var toRemove = 0;
+            var removedCount = 0;
             // Unlike the loop in AddCaptureAsync, this loop skips in-use captures and keeps
             // scanning toward newer ones until the count is back at the limit.
             for (int i = _inMemoryCaptures.Count - 1; i >= 0 && _inMemoryCaptures.Count > MaxCapturesInMemory; i--)
@@ -342,11 +342,11 @@ namespace OCRNotesTray.Services
                     _inMemoryCaptures.RemoveAt(i);
                     Console.WriteLine($"🗑️ Limpeza: Descartando captura {capture.Id}");
                     capture.Dispose();
-                    toRemove++;
+                    removedCount++;
                 }
             }
             
-            Console.WriteLine($"🧹 Limpeza concluída: {toRemove} capturas removidas");
+            Console.WriteLine($"🧹 Limpeza concluída: {removedCount} capturas removidas");
         }
 
         public async Task<(int InMemory, int InDatabase, long StorageMB, int ActiveReferences)> GetStatsAsync()

@@ -18,7 +18,7 @@ namespace OCRNotesTray.Services
         /// Null when the service is built without history; it is stored but not used anywhere in
         /// this class.
         /// </summary>
-        private readonly CaptureHistoryService? _historyService; // Adicionado para integração
+        private readonly CaptureHistoryService? _historyService;
 
         // APIs do Windows para captura de tela
         [DllImport("user32.dll")]
@@ -208,9 +208,7 @@ namespace OCRNotesTray.Services
                 
                 // Converte o bitmap GDI para Image .NET (a imagem intermediária é liberada após a cópia)
                 using var fromHbitmap = Image.FromHbitmap(bitmap);
-                var result = new Bitmap(fromHbitmap);
-                
-                return result;
+                return new Bitmap(fromHbitmap);
             }
             finally
             {
