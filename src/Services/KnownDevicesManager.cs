@@ -52,7 +52,7 @@ namespace OCRNotesTray.Services
         {
             Console.WriteLine($"📱 Adicionando/atualizando dispositivo: {device.DeviceName}");
 
-            // 🆕 PRIORITY: Check by MAC address first (most reliable for network identification)
+            // PRIORITY: Check by MAC address first (most reliable for network identification)
             KnownDevice? existingDevice = null;
             
             // Lookup order is MAC address, then DeviceId, then hostname; the first hit wins, so a
