@@ -18,7 +18,7 @@ namespace OCRNotesTray.Forms
         private Button btnSendToAndroid;
         private Button btnCopyToClipboard;
         private Button btnClear;
-        private Button btnRefresh;
+        private Button btnRemoveSelected;
         private TextBox txtPreview;
         private Label lblStatus;
         
@@ -149,14 +149,14 @@ namespace OCRNotesTray.Forms
             };
             btnClear.Click += BtnClear_Click;
             
-            btnRefresh = new Button
+            btnRemoveSelected = new Button
             {
                 Text = "🗑️ Remover",
                 Location = new Point(370, 410),
                 Size = new Size(80, 30),
                 Enabled = false
             };
-            btnRefresh.Click += BtnRemoveSelected_Click;
+            btnRemoveSelected.Click += BtnRemoveSelected_Click;
             
             var btnClose = new Button
             {
@@ -179,7 +179,7 @@ namespace OCRNotesTray.Forms
             this.Controls.AddRange(new Control[]
             {
                 lblTitle, listViewHistory, lblPreview, txtPreview,
-                btnSendToAndroid, btnCopyToClipboard, btnClear, btnRefresh, btnClose,
+                btnSendToAndroid, btnCopyToClipboard, btnClear, btnRemoveSelected, btnClose,
                 lblStatus
             });
         }
@@ -271,9 +271,7 @@ namespace OCRNotesTray.Forms
                 txtPreview.Text = selectedEntry.Content;
                 btnSendToAndroid.Enabled = true;
                 btnCopyToClipboard.Enabled = true;
-                // btnRefresh is the "Remover" button; its Click is wired to
-                // BtnRemoveSelected_Click and it is enabled whenever at least one row is selected.
-                btnRefresh.Enabled = true; // Habilitar botão de remoção
+                btnRemoveSelected.Enabled = true; // Habilitar botão de remoção
                 
                 if (listViewHistory.SelectedItems.Count == 1)
                 {
@@ -292,7 +290,7 @@ namespace OCRNotesTray.Forms
                 txtPreview.Clear();
                 btnSendToAndroid.Enabled = false;
                 btnCopyToClipboard.Enabled = false;
-                btnRefresh.Enabled = false; // Desabilitar botão de remoção
+                btnRemoveSelected.Enabled = false; // Desabilitar botão de remoção
                 UpdateStatus("📊 Nenhum item selecionado");
             }
         }
@@ -387,7 +385,7 @@ namespace OCRNotesTray.Forms
                     "Confirmar Limpeza",
                     "🗑️ Limpar todo o histórico de clipboard?\n\nEsta ação não pode ser desfeita.",
                     MessageBoxIcon.Question,
-                    "ClearHistory",
+                    ConfirmationType.ClearHistory,
                     _applicationController.Settings
                 );
             }
@@ -454,7 +452,7 @@ namespace OCRNotesTray.Forms
                     "Confirmar Remoção",
                     $"🗑️ Remover {selectedCount} item(s) selecionado(s) do histórico?\n\nEsta ação não pode ser desfeita.",
                     MessageBoxIcon.Question,
-                    "RemoveHistoryItems",
+                    ConfirmationType.RemoveHistoryItems,
                     _applicationController.Settings
                 );
             }
@@ -483,8 +481,7 @@ namespace OCRNotesTray.Forms
                     // would otherwise change SelectedItems while it is being walked.
                     foreach (ListViewItem item in listViewHistory.SelectedItems)
                     {
-                        var entry = (ClipboardEntry)item.Tag;
-                        itemsToRemove.Add(entry);
+                        itemsToRemove.Add((ClipboardEntry)item.Tag);
                     }
                     
                     // Remover usando ApplicationController
@@ -513,7 +510,7 @@ namespace OCRNotesTray.Forms
                     txtPreview.Clear();
                     btnSendToAndroid.Enabled = false;
                     btnCopyToClipboard.Enabled = false;
-                    btnRefresh.Enabled = false;
+                    btnRemoveSelected.Enabled = false;
                     
                     UpdateStatus($"🗑️ {selectedCount} item(s) removido(s) do histórico");
                 }
