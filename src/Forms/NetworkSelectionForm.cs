@@ -253,7 +253,7 @@ namespace OCRNotesTray.Forms
         
         private void ShowInterfaceDetails(NetworkInterfaceInfo info)
         {
-            var details = $"📍 Detalhes da Interface:\n\n" +
+            _detailsLabel.Text = $"📍 Detalhes da Interface:\n\n" +
                          $"Nome: {info.Name}\n" +
                          $"Descrição: {info.Description}\n" +
                          $"IP: {info.IP}\n" +
@@ -262,8 +262,6 @@ namespace OCRNotesTray.Forms
                          $"Virtual: {(info.IsVirtual ? "Sim" : "Não")}\n" +
                          $"Status: {info.Interface.OperationalStatus}\n\n" +
                          $"💡 {(info.IsVirtual ? "⚠️ Interface virtual detectada" : "✅ Interface física recomendada")}";
-            
-            _detailsLabel.Text = details;
         }
         
         private void RefreshButton_Click(object sender, EventArgs e)
