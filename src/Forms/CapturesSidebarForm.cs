@@ -142,7 +142,7 @@ namespace OCRNotesTray.Forms
                 {
                     Size = new Size(THUMBNAIL_SIZE + 10, THUMBNAIL_SIZE + 10),
                     Margin = new Padding(THUMBNAIL_MARGIN),
-                    BackColor = Color.FromArgb(THUMBNAIL_SIZE, THUMBNAIL_SIZE, THUMBNAIL_SIZE),
+                    BackColor = Color.FromArgb(60, 60, 60),
                     Cursor = Cursors.Hand,
                     Tag = capture
                 };
