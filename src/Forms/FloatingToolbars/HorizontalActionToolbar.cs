@@ -201,7 +201,7 @@ namespace OCRNotesTray.Forms.FloatingToolbars
         /// <summary>
         /// Posiciona a toolbar relativa ao formulário pai
         /// </summary>
-        public void PositionRelativeTo(Form parentForm, int offsetY = 20)
+        public void PositionRelativeTo(Form parentForm, int margin = 20)
         {
             if (parentForm == null)
             {
@@ -212,8 +212,8 @@ namespace OCRNotesTray.Forms.FloatingToolbars
             var currentScreen = Services.MultiMonitorHelper.GetScreenFromWindow(parentForm);
             
             // Posicionar no canto inferior direito do form
-            var x = parentForm.Right - Width - offsetY;
-            var y = parentForm.Bottom - Height - offsetY;
+            var x = parentForm.Right - Width - margin;
+            var y = parentForm.Bottom - Height - margin;
 
             // Validar se está dentro do monitor atual
             var bounds = new Rectangle(x, y, Width, Height);

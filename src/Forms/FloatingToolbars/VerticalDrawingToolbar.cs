@@ -480,15 +480,15 @@ public class VerticalDrawingToolbar : Form
         OnKeyPressed?.Invoke(e.KeyData);
     }
 
-    public void PositionRelativeTo(Form parentForm, int offsetX = 15)
+    public void PositionRelativeTo(Form parentForm, int margin = 15)
     {
         if (parentForm == null) return;
 
         var screenBounds = MultiMonitorHelper.GetScreenFromWindow(parentForm);
 
         // Posiciona no canto inferior direito do formulário pai
-        var x = parentForm.Right - Width - offsetX;
-        var y = parentForm.Bottom - Height - offsetX;
+        var x = parentForm.Right - Width - margin;
+        var y = parentForm.Bottom - Height - margin;
         var newBounds = new Rectangle(x, y, Width, Height);
 
         // Garante que fique dentro da tela
