@@ -209,10 +209,9 @@ public class RightToolbarForm : Form
         
         // Calcular posição ao lado direito do parent
         var x = parentForm.Right + offsetX;
-        var parentTop = parentForm.Top;
         
         // Centralizar verticalmente com o parent
-        var y = parentTop + (parentForm.Height - Height) / 2;
+        var y = parentForm.Top + (parentForm.Height - Height) / 2;
         
         Location = new Point(x, y);
         
