@@ -360,7 +360,7 @@ namespace OCRNotesTray.Forms.FloatingToolbars
                 return;
             }
 
-            // ✅ SEMPRE centralizar abaixo da toolbar principal (conforme requisitado)
+            // ✅ SEMPRE centralizar abaixo da toolbar principal
             int x = parentForm.Left + (parentForm.Width - Width) / 2;
             int y = parentForm.Bottom + offsetY;
 
